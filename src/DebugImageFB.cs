@@ -1,6 +1,4 @@
 using MGS;
-using MGS.Core;
-using MGS.Graphics;
 using UnityEngine;
 using UnityEngine.UI;
 

@@ -6,8 +6,8 @@ using UnityEngine.UI;
 using UnityEngine.SceneManagement;
 using TMPro;
 using I2.Loc;
-using FENLEREN;
-using FENLEREN.Debugging;
+using MGS;
+using MGS.Debugging;
 using System.Runtime.InteropServices;
 
 namespace Battleship 

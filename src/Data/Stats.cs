@@ -77,9 +77,8 @@ namespace Battleship.Data
             {
                 var gm = UserStats[i].GetLowest(stat);
 
-                // -1 from a slot is accepted, so a mode with no data can pull the result down to
-                // -1.
-                if(gm < lowest || lowest == -1)
+                // A slot that returns -1 has no data and is skipped, as in GetHighest.
+                if(gm != -1 && (gm < lowest || lowest == -1))
                 {
                     lowest = gm;
                 }
@@ -96,7 +95,7 @@ namespace Battleship.Data
             {
                 var hs = UserStats[i].GetStat(commanderId, stat);
 
-                if(hs < lowest || lowest == -1)
+                if(hs != -1 && (hs < lowest || lowest == -1))
                 {
                     lowest = hs;
                 }

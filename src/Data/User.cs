@@ -1,5 +1,4 @@
 using System.Collections.Generic;
-using Battleship.Achievements;
 using Battleship.Blueprints;
 using Battleship.Data.Descriptor;
 using Battleship.GameSparks;
@@ -7,7 +6,6 @@ using Battleship.Missions;
 using Battleship.Ranks;
 using GameSparks.Api.Responses;
 using MGS;
-using MGS.Core;
 using MGS.Debugging;
 using MGS.Utils;
 using Newtonsoft.Json;

@@ -5,7 +5,6 @@ using Battleship.GameSparks;
 using Facebook.Unity;
 using GameSparks.Api.Responses;
 using MGS;
-using MGS.Core;
 using MGS.Debugging;
 using MGS.Utils;
 using UnityEngine;

@@ -6,9 +6,9 @@ using GameSparks.Api.Messages;
 using GameSparks.Api.Requests;
 using GameSparks.Api.Responses;
 using GameSparks.Core;
-using FENLEREN;
-using FENLEREN.Debugging;
-using FENLEREN.Utils;
+using MGS;
+using MGS.Debugging;
+using MGS.Utils;
 using Battleship.Data;
 using Battleship.UI.MenuSystem;
 using Newtonsoft.Json;
@@ -101,14 +101,14 @@ namespace Battleship.GameSparks
         public void ReceivedResetTimer( GSMessage message )
         {
             M.Log(TAG, "ReceivedResetTimer");
-            var game = FENLEREN.Singleton<GameController>.Instance.GetGame();
+            var game = MGS.Singleton<GameController>.Instance.GetGame();
             game.matchTimer.ResetTimer();
         }
 
         public void ReceivedOutOfTime(GSMessage message)
         {
             M.Log(TAG, "ReceivedOutOfTime");
-            var game = FENLEREN.Singleton<GameController>.Instance.GetGame();
+            var game = MGS.Singleton<GameController>.Instance.GetGame();
             var player = game.GetCurrentPlayer();
 
             if (player == m_Player)
@@ -249,11 +249,30 @@ namespace Battleship.GameSparks
 
         public void CreateChallenge(GameModifiers modifiers, PlayerModifiers playerModifiers)
         {
+            m_GameModifiers = modifiers;
+            m_PlayerModifiers = playerModifiers;
+            _CreateChallenge(_GetChallengeConfig(modifiers));
         }
 
 
         void _CreateChallenge(ChallengeConfig config)
         {
+            GSRequestData scriptData = new GSRequestData();
+            scriptData.Add("modifiers", JsonUtility.ToJson(config.modifiers));
+            scriptData.Add("player1", JsonUtility.ToJson(m_PlayerModifiers));
+
+            CreateChallengeRequest request = new CreateChallengeRequest();
+            request.SetChallengeShortCode(config.shortCode);
+            request.SetAccessType(config.accessType);
+            request.SetEndTime(config.endTime);
+            request.SetExpiryTime(config.expiryTime);
+            request.SetUsersToChallenge(config.opponentIds);
+            request.SetScriptData(scriptData);
+            request.SetMaxResponseTimeInMillis(requestTimout);
+            request.Send((response) =>
+                {
+                    RequestResponse( response, _CreateChallengeCallback, null );
+                });
         }
 
         void _CreateChallengeCallback(int retCode, object[] r)

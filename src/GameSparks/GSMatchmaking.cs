@@ -5,12 +5,11 @@ using GameSparks.Api.Messages;
 using GameSparks.Api.Requests;
 using GameSparks.Api.Responses;
 using GameSparks.Core;
-using FENLEREN;
-using FENLEREN.Debugging;
-using FENLEREN.Utils;
+using MGS;
+using MGS.Debugging;
+using MGS.Utils;
 using Battleship.Data;
 using Battleship.UI.MenuSystem;
-using Battleship.UI.MenuSystem.GSMatchSetup;
 
 
 namespace Battleship.GameSparks
@@ -46,7 +45,7 @@ namespace Battleship.GameSparks
             m_ChallengeId = null;
 
             GSRequestData request = new GSRequestData(JsonUtility.ToJson(new GamePlayer(
-                                                 ) { playerId = FENLEREN.Singleton<GameSparksService>.Instance.playerId, playerdisplayName = FENLEREN.Singleton<GameSparksService>.Instance.playerDisplayName }));
+                                                 ) { playerId = MGS.Singleton<GameSparksService>.Instance.playerId, playerdisplayName = MGS.Singleton<GameSparksService>.Instance.playerDisplayName }));
             GSRequestData json = new GSRequestData();
             json.Add("json", request);
             json.Add("reset", true);
@@ -142,8 +141,8 @@ namespace Battleship.GameSparks
 
             GSRequestData json = new GSRequestData();
 
-            player.playerId = FENLEREN.Singleton<GameSparksService>.Instance.playerId; 
-            player.playerdisplayName = FENLEREN.Singleton<GameSparksService>.Instance.playerDisplayName;
+            player.playerId = MGS.Singleton<GameSparksService>.Instance.playerId; 
+            player.playerdisplayName = MGS.Singleton<GameSparksService>.Instance.playerDisplayName;
             json.Add("player1", JsonUtility.ToJson(player) );
             json.Add("modifiers", JsonUtility.ToJson(config.modifiers) );
 
@@ -175,7 +174,7 @@ namespace Battleship.GameSparks
             GSRequestData request = new GSRequestData();
             string player = JsonUtility.ToJson(new GamePlayer(
 
-                                                                        ) { playerId = FENLEREN.Singleton<GameSparksService>.Instance.playerId });
+                                                                        ) { playerId = MGS.Singleton<GameSparksService>.Instance.playerId });
             request.Add("player1", player);
 
             CoroutineExecutor.Instance.GlobalStopAllCoroutines();
@@ -309,7 +308,7 @@ namespace Battleship.GameSparks
 
             oppCommander = commanderId;
 
-            if (playerId != FENLEREN.Singleton<GameSparksService>.Instance.playerId)
+            if (playerId != MGS.Singleton<GameSparksService>.Instance.playerId)
             {
                 var menu = Battleship.UI.MenuSystem.MenuManager.Instance.GetMenu<HeadToHeadMenu>();
                 menu.ChangeOppCommander( commanderId );
@@ -324,7 +323,7 @@ namespace Battleship.GameSparks
             string playerId = data.GetString("playerId");
             bool ready = data.GetBoolean("ready").Value;
 
-            if (playerId != FENLEREN.Singleton<GameSparksService>.Instance.playerId)
+            if (playerId != MGS.Singleton<GameSparksService>.Instance.playerId)
             {
                 var menu = Battleship.UI.MenuSystem.MenuManager.Instance.GetMenu<HeadToHeadMenu>();
                 menu.SetOppLobbyReady( ready );
@@ -338,7 +337,7 @@ namespace Battleship.GameSparks
             string playerId = data.GetString("playerId");
             bool ready = data.GetBoolean("ready").Value;
 
-            if (playerId != FENLEREN.Singleton<GameSparksService>.Instance.playerId)
+            if (playerId != MGS.Singleton<GameSparksService>.Instance.playerId)
             {
                 var menu = Battleship.UI.MenuSystem.MenuManager.Instance.GetMenu<FleetDeploymentMenu>();
                 menu.SetOppDeployReady( ready );
@@ -414,7 +413,7 @@ namespace Battleship.GameSparks
             {
                 int result = json.GetInt("result").HasValue ? json.GetInt("result").Value : -1;
                 M.Log(TAG, "Set deploy ready response " + result);
-                FENLEREN.Singleton<GameController>.Instance.GetGame().matchTimer.SetTimerValue(json.GetInt("timer").Value / 1000f);
+                MGS.Singleton<GameController>.Instance.GetGame().matchTimer.SetTimerValue(json.GetInt("timer").Value / 1000f);
                 if (result == 0)
                 {
                     CoroutineExecutor.Instance.DelayedExecute(_RetryMatchMaking, 3f);

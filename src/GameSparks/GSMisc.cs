@@ -8,7 +8,7 @@ using GameSparks.Api.Requests;
 using GameSparks.Api.Responses;
 using GameSparks.Core;
 
-using FENLEREN;
+using MGS;
 using Battleship.Data;
 
 namespace Battleship.GameSparks
@@ -25,12 +25,12 @@ namespace Battleship.GameSparks
                 request.SetEventKey("SaveData");
                 request.SetEventAttribute("save", userJson);
                 request.Send((response) => {
-                        FENLEREN.Debugging.M.Log("GS.Misc", "saved user to GS.");
+                        MGS.Debugging.M.Log("GS.Misc", "saved user to GS.");
                     });
             }
             else
             {
-                FENLEREN.Debugging.M.Log("GS.Misc", "SaveUserGS NOT AUTH");
+                MGS.Debugging.M.Log("GS.Misc", "SaveUserGS NOT AUTH");
             }
         }
 
@@ -52,14 +52,14 @@ namespace Battleship.GameSparks
                         string json = response.ScriptData.GetString("save");
                         if (!string.IsNullOrEmpty(json) && json != "{}")
                         {
-                            FENLEREN.Debugging.M.Log("GS.Misc", "loading save, json:\n" + json);
+                            MGS.Debugging.M.Log("GS.Misc", "loading save, json:\n" + json);
 
                             user = JsonConvert.DeserializeObject<User>(json, new JsonSerializerSettings
                                     {
                                         TypeNameHandling = TypeNameHandling.Auto
                                     });
 
-                            FENLEREN.Debugging.M.Log("GS.Misc", "loading save: " + user.Print() );
+                            MGS.Debugging.M.Log("GS.Misc", "loading save: " + user.Print() );
 
                             AppController.Instance.User.UpdateUser( user );
 
@@ -69,7 +69,7 @@ namespace Battleship.GameSparks
                         }
                         else
                         {
-                            FENLEREN.Debugging.M.Log("GS.Misc", "no save to load.");
+                            MGS.Debugging.M.Log("GS.Misc", "no save to load.");
                         }
                     }
                 });

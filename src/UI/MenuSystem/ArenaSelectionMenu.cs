@@ -4,7 +4,6 @@ using Battleship.UI.MenuSystem;
 using Battleship.Data;
 using MGS;
 using MGS.Debugging;
-using MGS.UIElements;
 using TMPro;
 using MGS.Purchasing;
 using System.Collections.Generic;

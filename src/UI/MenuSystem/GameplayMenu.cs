@@ -1,10 +1,8 @@
 using UnityEngine;
 using UnityEngine.UI;
 using MGS;
-using MGS.Audio;
 using MGS.Debugging;
 using MGS.Purchasing;
-using MGS.UI;
 using MGS.Utils;
 using TMPro;
 using GameSparks.Api;
@@ -16,7 +14,6 @@ using Battleship.Data.Action;
 using Battleship.GameLogic.Player;
 using Battleship.GameSparks;
 using Battleship.View;
-using Battleship.Helpers;
 
 namespace Battleship.UI.MenuSystem
 {

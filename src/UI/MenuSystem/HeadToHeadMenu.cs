@@ -5,15 +5,12 @@ using Battleship.GameLogic.Player;
 using Battleship.GameSparks;
 using Battleship.View;
 using MGS;
-using MGS.Audio;
 using MGS.Debugging;
 using MGS.Purchasing;
-using MGS.UI;
 using MGS.Utils;
 using System;
 using TMPro;
 using UnityEngine;
-using UnityEngine.Serialization;
 using UnityEngine.UI;
 using GameSparks.Api.Responses;
 using GameSparks.Api.Messages;
@@ -21,7 +18,6 @@ using GameSparks.Api.Requests;
 using GameSparks.Api;
 using GameSparks.Core;
 using Battleship.UI.Elements;
-using Battleship.Helpers;
 
 namespace Battleship.UI.MenuSystem
 {
@@ -687,7 +683,7 @@ namespace Battleship.UI.MenuSystem
                 // A simulated match is switched back to Matchmaking before leaving.
                 m_MenuArgs.SelectedVariation = EVariation.Matchmaking;
             }
-            GameSparksService.Instance.gsChallengesHandler.ExitLobby();
+            GameSparksService.Instance.gsChallengesHandler.ExitLobby(null);
             m_MenuArgs.OpponentInfo = null;
             // A rematch leaves to the main menu; otherwise only this menu closes.
             if (m_MenuArgs.IsRematch)

@@ -16,11 +16,12 @@ namespace Battleship.UI.MenuSystem
 
         public static void Show(MenuArgs args = null)
         {
-            Open();
+            Open(args);
         }
 
         protected override void Setup()
         {
+            m_MenuArgs = (MenuArgs)m_BaseArgs;
         }
 
         public static void Hide()
@@ -53,7 +54,7 @@ namespace Battleship.UI.MenuSystem
 
         public void OnCreateLobbyClicked()
         {
-            HeadToHeadMenu.Show(m_MenuArgs, lobbyName: "1234");
+            HeadToHeadMenu.Show(m_MenuArgs, friendCode: "1234");
         }
 
         public void OnJoinLobbyClicked()

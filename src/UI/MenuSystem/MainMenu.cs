@@ -241,7 +241,7 @@ namespace Battleship.UI.MenuSystem
 
         public void OnSoloPlayClicked()
         {
-            m_MenuArgs.SelectedVariation = EVariation.Solo;
+            m_MenuArgs.SelectedVariation = EVariation.SinglePlayer;
             GameModesMenu.Show(m_MenuArgs);
         }
 

@@ -1,7 +1,7 @@
 using UnityEngine;
 using UnityEngine.UI;
-using FENLEREN;
-using FENLEREN.Debugging;
+using MGS;
+using MGS.Debugging;
 
 namespace Battleship.UI.MenuSystem
 {

@@ -4,10 +4,9 @@ using Battleship.Data;
 using GameSparks.Core;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Serialization;
-using UnityEngine.Networking;
-using FENLEREN.Analytics;
-using FENLEREN.Debugging;
-using FENLEREN;
+using MGS.Analytics;
+using MGS.Debugging;
+using MGS;
 
 namespace Battleship.UI.MenuSystem
 {
@@ -32,7 +31,7 @@ namespace Battleship.UI.MenuSystem
         public MenuArgs()
         {
             SelectedGameMode = EGameMode.Commanders;
-            SelectedVariation = EVariation.Solo;
+            SelectedVariation = EVariation.SinglePlayer;
             SelectedArenaId = null;
             SelectedCommanderId = null;
             OpponentInfo = null;

@@ -2,11 +2,11 @@ using UnityEngine;
 using System.Reflection;
 using System.Collections.Generic;
 using I2.Loc;
-using FENLEREN;
+using MGS;
 using Battleship.UI;
 using Battleship.Data;
 using Battleship.FTUE;
-using FENLEREN.Debugging;
+using MGS.Debugging;
 
 namespace Battleship.UI.MenuSystem
 {

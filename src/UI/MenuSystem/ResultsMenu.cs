@@ -8,7 +8,6 @@ using MGS.Debugging;
 using System.Collections.Generic;
 using TMPro;
 using UnityEngine;
-using UnityEngine.Serialization;
 using UnityEngine.UI;
 
 namespace Battleship.UI.MenuSystem

@@ -191,7 +191,7 @@ namespace Battleship.UI.MenuSystem
             // Rematch is offered only in the Classic variation, and never when OpponentInfo
             // reports a fake multiplayer match.
             bool isFriendMatch = m_Game.OpponentInfo != null && m_Game.OpponentInfo.IsFakeMPMatch;
-            bool isClassicVariation = m_Game.GameModifiers.Variation == EGameVariation.Classic;
+            bool isClassicVariation = m_Game.GameModifiers.Variation == EVariation.SinglePlayer;
             bool canHaveRematch = isClassicVariation && !isFriendMatch;
             m_RematchButton.gameObject.SetActive(canHaveRematch);
 

@@ -1,8 +1,5 @@
-using Battleship.Activities;
-using Battleship.Config;
 using Battleship.GameSparks;
 using Battleship.UI.MenuSystem;
-using Battleship.Utility;
 using UnityEngine;
 
 namespace Battleship.UI.MenuSystem

@@ -1,7 +1,7 @@
 using Battleship.Data;
 using I2.Loc;
-using FENLEREN;
-using FENLEREN.Debugging;
+using MGS;
+using MGS.Debugging;
 using TMPro;
 using UnityEngine;
 
@@ -11,17 +11,17 @@ namespace Battleship.UI.MenuSystem
     {
         private MenuArgs m_MenuArgs;
         /// <summary>
-        /// Args are ignored and m_MenuArgs is never assigned here, so the mode handlers rely on it
-        /// being set elsewhere before use.
+        /// Args are handed to Open, and Setup keeps them for the mode handlers.
         /// </summary>
         public static void Show(MenuArgs args = null)
         {
-            Menu<TitleMenu>.Open(null);
+            Menu<TitleMenu>.Open(args);
 
         }
 
         protected override void Setup()
         {
+            m_MenuArgs = (MenuArgs)m_BaseArgs;
         }
 
         public static void Hide()

@@ -1,0 +1,148 @@
+// The host's part: builds what the game's two scenes and its prefabs hold, as the engine's
+// scene and asset files would. Each serialized field gets an object of its type.
+using System;
+using System.Collections;
+using System.Collections.Generic;
+using System.Linq;
+using System.Reflection;
+using Battleship;
+using Battleship.Audio;
+using Battleship.GameSparks;
+using Battleship.UI.MenuSystem;
+using MGS.Purchasing;
+using UnityEngine;
+using UnityEngine.UI;
+
+public static class Scenes
+{
+    const BindingFlags Fields = BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly;
+
+    /// Registers both scenes and loads the splash scene.
+    public static void Start()
+    {
+        EngineHost.RegisterScene(0, BuildSplash);
+        EngineHost.RegisterScene(1, BuildGame);
+        EngineHost.LoadScene(0);
+    }
+
+    public static void BuildSplash()
+    {
+        var splash = New("SplashScreen").AddComponent<SplashScreen>();
+        Wire(splash, null, 0);
+        var entry = typeof(SplashScreen).GetNestedType("SplashStruct", BindingFlags.NonPublic);
+        var splashes = Array.CreateInstance(entry, 2);
+        for (int i = 0; i < 2; i++)
+        {
+            object s = Activator.CreateInstance(entry);
+            entry.GetField("name").SetValue(s, "Splash");
+            entry.GetField("color").SetValue(s, Color.black);
+            splashes.SetValue(s, i);
+        }
+        Set(splash, "m_Splashes", splashes);
+        Set(splash, "m_LoadingScreenName", "Loading");
+        Set(splash, "m_SplashIdleTime", 1f);
+        Set(splash, "m_SplashTransitionTime", 0.5f);
+    }
+
+    public static void BuildGame()
+    {
+        StoreHost.SetCatalogue(
+            new ProductMetadata { product_id = "commander_jpn", price = "$1.99" },
+            new ProductMetadata { product_id = "arena_coralsea", price = "$0.99" });
+        New("AppController").AddComponent<AppController>();
+        Wire(New("GameController").AddComponent<GameController>(), null, 0);
+        New("GameSparksService").AddComponent<GameSparksService>();
+        var audio = New("AudioSystem").AddComponent<AudioSystem>();
+        Wire(audio, null, 0);
+        Set(audio, "m_AudioFiles", Enum.GetValues(typeof(EAudioFile)).Cast<EAudioFile>()
+            .Select(id => new SAudioFile { id = id, Clip = AudioClip.Create(id.ToString(), 44100, 1, 44100, false) }).ToList());
+        RegisterPrefabs();
+
+        var manager = New("MenuManager").AddComponent<MenuManager>();
+        Set(manager, "m_TransitionDuration", 0.25f);
+        Set(manager, "m_TranslationEasing", new AnimationCurve(new Keyframe(0, 0), new Keyframe(1, 1)));
+        foreach (var field in typeof(MenuManager).GetFields(Fields).Where(f => f.IsPublic && typeof(Component).IsAssignableFrom(f.FieldType)))
+            field.SetValue(manager, Prefab(field.FieldType));
+    }
+
+    /// Prefabs the game loads by path from Resources.
+    public static void RegisterPrefabs()
+    {
+        EngineHost.RegisterPrefab("Animation/PlayerBadgeRankAnimation", Prefab(typeof(Battleship.UI.PlayerBadgeAnimated)).gameObject);
+    }
+
+    /// A prefab asset holding a component of the given type, its fields filled.
+    public static Component Prefab(Type type)
+    {
+        var root = EngineHost.MakePrefab(new GameObject(type.Name, typeof(RectTransform)));
+        var c = root.AddComponent(type);
+        if (c is Menu menu)
+        {
+            menu.canvasGroup = root.AddComponent<CanvasGroup>();
+            root.AddComponent<Canvas>();
+            root.AddComponent<CanvasScaler>().referenceResolution = new Vector2(1920, 1080);
+            menu.graphicRaycaster = root.AddComponent<GraphicRaycaster>();
+            menu.contentRectTransform = (RectTransform)New("Content", root.transform).transform;
+            menu.showAnimation = menu.hideAnimation = MenuAnimator.EAnimation.Fade;
+            menu.DisableMenusUnderneath = !type.Name.EndsWith("Popup") && type != typeof(Prompt) && type != typeof(PauseMenu);
+        }
+        Wire(c, root.transform, 0);
+        return c;
+    }
+
+    /// Gives each empty serialized field of a component an object of its type: a child, or a
+    /// prefab for fields named as prefabs.
+    public static void Wire(Component c, Transform under, int depth)
+    {
+        under = under ?? c.transform;
+        for (var t = c.GetType(); t != null && t.Assembly != typeof(GameObject).Assembly; t = t.BaseType)
+            foreach (var f in t.GetFields(Fields))
+            {
+                if (!(f.IsPublic || f.IsDefined(typeof(SerializeField))) || f.IsDefined(typeof(HideInInspector)) || f.IsNotSerialized) continue;
+                var type = f.FieldType;
+                var element = type.IsArray ? type.GetElementType() : type;
+                if (!(element == typeof(GameObject) || typeof(Component).IsAssignableFrom(element)) || element.IsAbstract) continue;
+                if (f.GetValue(c) is UnityEngine.Object o && o != null || f.GetValue(c) is Array a && a.Length > 0) continue;
+                if (f.Name.Contains("Prefab"))
+                {
+                    f.SetValue(c, Prefab(element));
+                    continue;
+                }
+                if (depth > 3) continue;
+                if (!type.IsArray)
+                {
+                    f.SetValue(c, Child(f.Name, element, under, depth));
+                    continue;
+                }
+                var items = Array.CreateInstance(element, 5);
+                for (int i = 0; i < items.Length; i++) items.SetValue(Child(f.Name + i, element, under, depth), i);
+                f.SetValue(c, items);
+            }
+    }
+
+    static object Child(string name, Type type, Transform under, int depth)
+    {
+        var go = New(name, under);
+        if (type == typeof(GameObject)) return go;
+        var c = go.GetComponent(type) ?? go.AddComponent(type);
+        Wire(c, null, depth + 1);
+        return c;
+    }
+
+    public static GameObject New(string name, Transform parent = null)
+    {
+        var go = new GameObject(name, typeof(RectTransform));
+        if (parent != null) go.transform.SetParent(parent);
+        return go;
+    }
+
+    public static void Set(object target, string field, object value)
+    {
+        for (var t = target.GetType(); t != null; t = t.BaseType)
+        {
+            var f = t.GetField(field, Fields);
+            if (f != null) { f.SetValue(target, value); return; }
+        }
+        throw new MissingFieldException(target.GetType().Name, field);
+    }
+}

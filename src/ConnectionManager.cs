@@ -1,0 +1,32 @@
+using Battleship.UI.MenuSystem;
+using GameSparks.Core;
+using MGS;
+using MGS.Debugging;
+
+namespace Battleship
+{
+    /// <summary>
+    /// Tracks whether the backend can be reached.
+    /// </summary>
+    public class ConnectionManager : Singleton<ConnectionManager>
+    {
+        private const string TAG = "ConnectionManager";
+
+        public bool connected;
+
+        private void Update()
+        {
+            if(connected != GS.Available)
+            {
+                connected = GS.Available;
+                M.Log(TAG, "connected: " + connected);
+            }
+        }
+
+        public void LostConnectionPopup()
+        {
+            InfoPopup.ShowPopup(Utils.GetTranslation("PopUp/Text/LostConnection"),
+                Utils.GetTranslation("PopUp/Text/CheckConnection"), null);
+        }
+    }
+}

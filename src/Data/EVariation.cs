@@ -1,0 +1,9 @@
+namespace Battleship.Data
+{
+    public enum EVariation
+    {
+        SinglePlayer,
+        InviteFriend,
+        Matchmaking
+    }
+}

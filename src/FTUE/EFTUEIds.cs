@@ -1,0 +1,7 @@
+namespace Battleship.FTUE
+{
+    public enum EFTUEIds
+    {
+        CommandersMode
+    }
+}
