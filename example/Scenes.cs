@@ -8,6 +8,8 @@ using System.Reflection;
 using Battleship;
 using Battleship.Audio;
 using Battleship.GameSparks;
+using Battleship.UI;
+using Battleship.View;
 using Battleship.UI.MenuSystem;
 using MGS.Purchasing;
 using UnityEngine;
@@ -68,14 +70,58 @@ public static class Scenes
     /// Prefabs the game loads by path from Resources.
     public static void RegisterPrefabs()
     {
-        EngineHost.RegisterPrefab("Animation/PlayerBadgeRankAnimation", Prefab(typeof(Battleship.UI.PlayerBadgeAnimated)).gameObject);
+        var badgeAnimation = EngineHost.MakePrefab(New("PlayerBadgeRankAnimation"));
+        New("Background", badgeAnimation.transform).AddComponent<Image>();
+        var badge = New("Badge", badgeAnimation.transform);
+        badge.AddComponent<Animator>();
+        badge.AddComponent<PlayerBadgeAnimated>();
+        Wire(badge.AddComponent<PlayerBadge>(), null, 0);
+        EngineHost.RegisterPrefab("Animation/PlayerBadgeRankAnimation", badgeAnimation);
+    }
+
+    /// Components found by type on what a scene field points at, by the field's name.
+    static readonly Dictionary<string, Type> s_Views = new Dictionary<string, Type>
+    {
+        { "m_PlayerViewTransform", typeof(UIPlayerView) }, { "m_OpponentViewTransform", typeof(UIOpponentView) },
+        { "m_OffenseGridTransform", typeof(UIGridView) }, { "m_DefenseGridTransform", typeof(UIGridView) },
+        { "m_TurnViewTransform", typeof(UITurnView) }, { "m_InterfaceTransform", typeof(UIPlayerInterface) },
+        { "m_FeedbackTransform", typeof(UIPlayerFeedback) }, { "m_DifficultyController", typeof(Battleship.UI.Toggle) },
+    };
+
+    /// The children and components that the game finds by name or type rather than through a field.
+    static void Furnish(Component c, string field)
+    {
+        if (c is ScrollRect scroll)
+        {
+            scroll.viewport = (RectTransform)New("Viewport", c.transform).transform;
+            scroll.content = (RectTransform)New("Content", scroll.viewport).transform;
+        }
+        else if (c is IScrollItem)
+        {
+            c.gameObject.AddComponent<LayoutElement>();
+            foreach (var name in new[] { "Thumb", "Lock", "Check" }) New(name, c.transform).AddComponent<Image>();
+            var button = New("Button", c.transform).AddComponent<Button>();
+            button.image = button.gameObject.AddComponent<Image>();
+        }
+        else if (c.GetType() == typeof(RectTransform) && field.Contains("Prefab"))
+        {
+            c.gameObject.AddComponent<LayoutElement>();
+            New("Label", c.transform).AddComponent<TMPro.TextMeshProUGUI>();
+        }
+        else if (field != null && s_Views.TryGetValue(field, out var view))
+        {
+            if (view == typeof(UIGridView)) New("Placeholder", c.transform);
+            int count = view == typeof(Battleship.UI.Toggle) ? 3 : 1;
+            for (int i = 0; i < count; i++)
+                Wire(count == 1 ? c.gameObject.AddComponent(view) : New("Difficulty" + i, c.transform).AddComponent(view), null, 1);
+        }
     }
 
     /// A prefab asset holding a component of the given type, its fields filled.
     public static Component Prefab(Type type)
     {
         var root = EngineHost.MakePrefab(new GameObject(type.Name, typeof(RectTransform)));
-        var c = root.AddComponent(type);
+        var c = root.GetComponent(type) ?? root.AddComponent(type);
         if (c is Menu menu)
         {
             menu.canvasGroup = root.AddComponent<CanvasGroup>();
@@ -86,6 +132,7 @@ public static class Scenes
             menu.showAnimation = menu.hideAnimation = MenuAnimator.EAnimation.Fade;
             menu.DisableMenusUnderneath = !type.Name.EndsWith("Popup") && type != typeof(Prompt) && type != typeof(PauseMenu);
         }
+        Furnish(c, type.Name + "Prefab");
         Wire(c, root.transform, 0);
         return c;
     }
@@ -98,7 +145,7 @@ public static class Scenes
         for (var t = c.GetType(); t != null && t.Assembly != typeof(GameObject).Assembly; t = t.BaseType)
             foreach (var f in t.GetFields(Fields))
             {
-                if (!(f.IsPublic || f.IsDefined(typeof(SerializeField))) || f.IsDefined(typeof(HideInInspector)) || f.IsNotSerialized) continue;
+                if (!(f.IsPublic || f.IsDefined(typeof(SerializeField))) || f.IsDefined(typeof(HideInInspector)) || f.Attributes.HasFlag(FieldAttributes.NotSerialized)) continue;
                 var type = f.FieldType;
                 var element = type.IsArray ? type.GetElementType() : type;
                 if (!(element == typeof(GameObject) || typeof(Component).IsAssignableFrom(element)) || element.IsAbstract) continue;
@@ -125,6 +172,7 @@ public static class Scenes
         var go = New(name, under);
         if (type == typeof(GameObject)) return go;
         var c = go.GetComponent(type) ?? go.AddComponent(type);
+        Furnish(c, name);
         Wire(c, null, depth + 1);
         return c;
     }
