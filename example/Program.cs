@@ -1,7 +1,8 @@
 // The program's start: plays the splash into the main menu, then reads lines
-// `Menu.Handler [arg]` (calls that public handler on the open menu, as its button would),
-// `Menu.m_Field` (clicks that Toggle or Button), `key Escape` or `wait <seconds>`, and prints
-// the open menus with the texts they show after each.
+// `Menu.Handler [arg]` (calls that public handler on the open menu, as its button would; a
+// static one such as Show also on a menu not open),
+// `Menu.m_Field [child]` (clicks that Toggle or Button, or the Button of its child so named),
+// `key Escape` or `wait <seconds>`, and prints the open menus with the texts they show after each.
 using System;
 using System.Linq;
 using System.Reflection;
@@ -55,16 +56,20 @@ public static class Program
         if (parts[0] == "wait") { EngineHost.Run(float.Parse(parts[1])); return; }
         if (parts[0] == "key") { EngineHost.PressKey(Enum.Parse<KeyCode>(parts[1])); EngineHost.Step(1f / 30f); return; }
         var name = parts[0].Split('.');
-        var menu = MenuManager.Instance.GetComponentsInChildren<Menu>().LastOrDefault(m => m.GetType().Name == name[0])
-            ?? throw new ArgumentException(name[0] + " is not open");
+        var menu = MenuManager.Instance.GetComponentsInChildren<Menu>().LastOrDefault(m => m.GetType().Name == name[0]);
+        var type = menu?.GetType() ?? typeof(Menu).Assembly.GetTypes().FirstOrDefault(t => t.Name == name[0] && t.IsSubclassOf(typeof(Menu)));
+        if (type == null || menu == null && (name[1].StartsWith("m_") || !type.GetMethods(Any).Any(m => m.Name == name[1] && m.IsStatic)))
+            throw new ArgumentException(name[0] + " is not open");
         if (name[1].StartsWith("m_"))
         {
             object target = menu.GetType().GetField(name[1], Any)?.GetValue(menu) ?? throw new ArgumentException("no field " + name[1]);
+            if (parts.Length > 1) target = ((Component)target).GetComponentsInChildren<Transform>().FirstOrDefault(t => t.name == parts[1])?.GetComponentInChildren<UnityEngine.UI.Button>()
+                ?? throw new ArgumentException("no button in " + parts[1]);
             if (target is UnityEngine.UI.Button button) button.onClick.Invoke();
             else if (target is Battleship.UI.Toggle toggle) toggle.IsOn = !toggle.IsOn;
             return;
         }
-        var method = menu.GetType().GetMethods(Any).First(m => m.Name == name[1] && m.GetParameters().Length >= (parts.Length > 1 ? 1 : 0));
+        var method = type.GetMethods(Any).First(m => m.Name == name[1] && m.GetParameters().Length >= (parts.Length > 1 ? 1 : 0));
         var args = method.GetParameters().Select((p, i) => i == 0 && parts.Length > 1 ? Convert(parts[1], p.ParameterType) : p.DefaultValue).ToArray();
         method.Invoke(method.IsStatic ? null : menu, args);
     }

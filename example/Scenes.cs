@@ -51,9 +51,11 @@ public static class Scenes
         StoreHost.SetCatalogue(
             new ProductMetadata { product_id = "commander_jpn", price = "$1.99" },
             new ProductMetadata { product_id = "arena_coralsea", price = "$0.99" });
+        New("DebugImageFB").AddComponent<Image>().gameObject.AddComponent<DebugImageFB>();
         New("AppController").AddComponent<AppController>();
         Wire(New("GameController").AddComponent<GameController>(), null, 0);
         New("GameSparksService").AddComponent<GameSparksService>();
+        New("ConnectionManager").AddComponent<ConnectionManager>();
         var audio = New("AudioSystem").AddComponent<AudioSystem>();
         Wire(audio, null, 0);
         Set(audio, "m_AudioFiles", Enum.GetValues(typeof(EAudioFile)).Cast<EAudioFile>()
@@ -71,7 +73,7 @@ public static class Scenes
     public static void RegisterPrefabs()
     {
         var badgeAnimation = EngineHost.MakePrefab(New("PlayerBadgeRankAnimation"));
-        New("Background", badgeAnimation.transform).AddComponent<Image>();
+        badgeAnimation.AddComponent<Image>();
         var badge = New("Badge", badgeAnimation.transform);
         badge.AddComponent<Animator>();
         badge.AddComponent<PlayerBadgeAnimated>();
@@ -108,6 +110,10 @@ public static class Scenes
             c.gameObject.AddComponent<LayoutElement>();
             New("Label", c.transform).AddComponent<TMPro.TextMeshProUGUI>();
         }
+        else if (c is Button && field != null && field.Contains("Purchase"))
+            New("Price", c.transform).AddComponent<TMPro.TextMeshProUGUI>();
+        else if (c is Button && field != null && field.EndsWith("LockButton"))
+            c.transform.SetParent(New("LockPanel", c.transform.parent).transform);
         else if (field != null && s_Views.TryGetValue(field, out var view))
         {
             if (view == typeof(UIGridView)) New("Placeholder", c.transform);

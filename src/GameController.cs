@@ -26,6 +26,14 @@ namespace Battleship
             return m_Game;
         }
 
+        /// <summary>
+        /// The match being set up, before it begins: deployment's server answers set its timer.
+        /// </summary>
+        public void SetGame(Game game)
+        {
+            m_Game = game;
+        }
+
         public void EnterGame(Game game)
         {
             M.Log(TAG, "EnterGame");

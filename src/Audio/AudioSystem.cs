@@ -67,6 +67,7 @@ namespace Battleship.Audio
         {
             if(!m_SfxAudioSource.mute)
             {
+                M.Log(TAG, "play " + file.Clip.name);
                 m_SfxAudioSource.PlayOneShot(file.Clip, file.volume);
             }
         }

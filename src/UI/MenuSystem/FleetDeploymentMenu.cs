@@ -27,6 +27,7 @@ namespace Battleship.UI.MenuSystem
         protected override void Setup()
         {
             m_MenuArgs = m_BaseArgs as MenuArgs;
+            GameController.Instance.SetGame(m_MenuArgs.Game);
             var player = m_MenuArgs.Game.GetLocalPlayer();
             player.PlaceFleet(DataStore.LoadArenaDesc(m_MenuArgs.SelectedArenaId));
             m_GridView.SetGridPlaceholder(m_GridView.transform);

@@ -576,7 +576,7 @@ namespace Battleship.UI.MenuSystem
                 m_MenuArgs.SelectedOpponentCommanderId = m_CurrentOpponentCommanderId;
 
                 int aiDiff = -1;
-                var difficulties = m_DifficultyController.GetComponentsInChildren<Toggle>();
+                var difficulties = m_DifficultyController.GetComponentsInChildren<Toggle>(true);
                 // The difficulty is the index of the first toggle that is on; -1 if none is on.
                 for( int i = 0; i < difficulties.Length; i++)
                 {

@@ -596,7 +596,7 @@ namespace Battleship.UI.MenuSystem
                 PlayerBadgeAnimated animatedPlayerBadge = animationInstance.GetComponentInChildren<PlayerBadgeAnimated>(true);
                 animatedPlayerBadge.OnAnimationEventTriggered += BadgeAnimationEventCallback; 
 
-                m_AnimatedPlayerBadge = m_RankAnimation.GetComponentInChildren<PlayerBadge>();
+                m_AnimatedPlayerBadge = m_RankAnimation.GetComponentInChildren<PlayerBadge>(true);
                 // Starts on the previous rank so the animation events can switch it to the new
                 // rank.
                 m_AnimatedPlayerBadge.Init(m_NewRank - 1);

@@ -14,7 +14,7 @@ namespace Battleship.UI.MenuSystem
             public int number;
         }
 
-        private SampleArgs m_MenuArgs = null;
+        private SampleArgs m_MenuArgs = new SampleArgs();
         [SerializeField]
         private Image m_Background = null;
         [SerializeField]
