@@ -52,9 +52,9 @@ public static class Scenes
             new ProductMetadata { product_id = "commander_jpn", price = "$1.99" },
             new ProductMetadata { product_id = "arena_coralsea", price = "$0.99" });
         New("DebugImageFB").AddComponent<Image>().gameObject.AddComponent<DebugImageFB>();
+        New("GameSparksService").AddComponent<GameSparksService>();
         New("AppController").AddComponent<AppController>();
         Wire(New("GameController").AddComponent<GameController>(), null, 0);
-        New("GameSparksService").AddComponent<GameSparksService>();
         New("ConnectionManager").AddComponent<ConnectionManager>();
         var audio = New("AudioSystem").AddComponent<AudioSystem>();
         Wire(audio, null, 0);

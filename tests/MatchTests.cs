@@ -1,3 +1,4 @@
+using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
@@ -239,6 +240,8 @@ public class MatchTests : GameTest
         var kept = MissionSystem.Instance.GetMissions();
         Assert.Equal(missions, string.Join(",", kept.Select(m => m.key)));
         Assert.Equal(1, kept[2].progress);
+        var user = AppController.Instance.User;
+        Assert.Equal((1, win ? 1 : 0), (user.GetStatTotal(UserStats.EUserStat.GamesPlayed), Math.Max(0, user.GetStatTotal(UserStats.EUserStat.GamesWon))));
     }
 
     [Fact]

@@ -157,6 +157,11 @@ namespace Battleship.Data
         {
             m_Over = true;
             winner = GetPlayerById(action.winnerId);
+            // The user's stats count the match, as the rate prompt and the profile read them.
+            var local = GetLocalPlayer();
+            var stats = local.User.GetStats(GameModifiers.GameMode);
+            stats.Increment(local.commanderId, UserStats.EUserStat.GamesPlayed);
+            if (winner == local) stats.Increment(local.commanderId, UserStats.EUserStat.GamesWon);
             matchTimer.Stop();
             _ToggleTimeWarning(false);
             ResultsMenu.Show(new ResultsArgs(this, OpponentInfo));
