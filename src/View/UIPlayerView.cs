@@ -15,19 +15,8 @@ namespace Battleship.View
         [SerializeField]
         private Image m_CommanderImage;
 
-        private Game m_Game;
-        private GamePlayer m_Player;
-        // The grid this player shoots at.
-        private UIGridView m_TargetGrid;
-        private bool m_IsLocal;
-
-        public void Init(Game game, GamePlayer player, UIGridView targetGrid, bool isLocal)
+        public virtual void Init(Game game, GamePlayer player, UIGridView targetGrid, bool isLocal)
         {
-            m_Game = game;
-            m_Player = player;
-            m_TargetGrid = targetGrid;
-            m_IsLocal = isLocal;
-
             m_NameLabel.text = player.playerdisplayName;
             m_CommanderImage.sprite = ResourceManager.LoadCommanderTexture(player.commanderId + "_THUMB");
         }
