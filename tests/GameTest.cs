@@ -18,6 +18,7 @@ public abstract class GameTest : IDisposable
         GSHost.Reset();
         FBHost.Reset();
         StoreHost.Reset();
+        UnityEngine.Random.InitState(3);
     }
 
     /// Builds the game scene as the loaded scene 1 would be, then lets transitions end.
