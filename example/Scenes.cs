@@ -1,7 +1,6 @@
 // The host's part: builds what the game's two scenes and its prefabs hold, as the engine's
 // scene and asset files would. Each serialized field gets an object of its type.
 using System;
-using System.Collections;
 using System.Collections.Generic;
 using System.Linq;
 using System.Reflection;
@@ -110,11 +109,11 @@ public static class Scenes
             c.gameObject.AddComponent<LayoutElement>();
             New("Label", c.transform).AddComponent<TMPro.TextMeshProUGUI>();
         }
-        else if (c is Button && field != null && field.Contains("Purchase"))
+        else if (c is Button && field.Contains("Purchase"))
             New("Price", c.transform).AddComponent<TMPro.TextMeshProUGUI>();
-        else if (c is Button && field != null && field.EndsWith("LockButton"))
+        else if (c is Button && field.EndsWith("LockButton"))
             c.transform.SetParent(New("LockPanel", c.transform.parent).transform);
-        else if (field != null && s_Views.TryGetValue(field, out var view))
+        else if (s_Views.TryGetValue(field, out var view))
         {
             if (view == typeof(UIGridView)) New("Placeholder", c.transform);
             int count = view == typeof(Battleship.UI.Toggle) ? 3 : 1;

@@ -12,20 +12,18 @@ namespace Battleship
         private const string TAG = "FeedbackController";
 
         private IFeedback m_Current;
-        private bool m_IsPlaying;
 
-        public bool IsPlaying { get { return m_IsPlaying; } }
+        public bool IsPlaying { get { return m_Current != null; } }
 
         public void Play(IFeedback feedback)
         {
             m_Current = feedback;
-            m_IsPlaying = true;
             m_Current.OnStart();
         }
 
         private void Update()
         {
-            if(!m_IsPlaying)
+            if(m_Current == null)
             {
                 return;
             }
@@ -34,7 +32,6 @@ namespace Battleship
             {
                 m_Current.OnEnd();
                 m_Current = null;
-                m_IsPlaying = false;
             }
             else
             {
@@ -49,7 +46,6 @@ namespace Battleship
         {
             M.Log(TAG, "ForceResetFlag");
             m_Current = null;
-            m_IsPlaying = false;
         }
     }
 }

@@ -110,21 +110,12 @@ namespace Battleship.Audio
 
         private IEnumerator _FadeToClip(SAudioFile file, float fadeOutTime, float pauseTime, float fadeInTime, float volume)
         {
-            IEnumerator fade = _FadeMusic(0f, fadeOutTime);
-            while(fade.MoveNext())
-            {
-                yield return fade.Current;
-            }
+            yield return _FadeMusic(0f, fadeOutTime);
 
             m_MusicAudioSource.clip = file.Clip;
             m_MusicAudioSource.Play();
             yield return new WaitForSeconds(pauseTime);
-
-            fade = _FadeMusic(volume, fadeInTime);
-            while(fade.MoveNext())
-            {
-                yield return fade.Current;
-            }
+            yield return _FadeMusic(volume, fadeInTime);
         }
     }
 }

@@ -29,7 +29,6 @@ namespace Battleship.UI.MenuSystem
             m_MenuArgs = m_BaseArgs as MenuArgs;
             GameController.Instance.SetGame(m_MenuArgs.Game);
             var player = m_MenuArgs.Game.GetLocalPlayer();
-            player.PlaceFleet(DataStore.LoadArenaDesc(m_MenuArgs.SelectedArenaId));
             m_GridView.SetGridPlaceholder(m_GridView.transform);
             m_GridView.Construct(1, true, player);
             m_GridView.CreatePlayerFleet(true);
