@@ -20,7 +20,7 @@ namespace Facebook.Unity
 
     public interface ILoginResult : IResult { AccessToken AccessToken { get; } }
     public interface IGraphResult : IResult { }
-    public interface IAppLinkResult : IResult { string Url { get; } string TargetUrl { get; } }
+    public interface IAppLinkResult : IResult { string TargetUrl { get; } }
     public interface IAppInviteResult : IResult { }
 
     public class AccessToken
@@ -74,7 +74,6 @@ namespace Facebook.Unity
         public bool Cancelled { get; private set; }
         public IDictionary<string, object> ResultDictionary { get; private set; }
         public AccessToken AccessToken { get; private set; }
-        public string Url { get { return Get("url"); } }
         public string TargetUrl { get { return Get("target_url"); } }
 
         string Get(string key) { object v; return ResultDictionary.TryGetValue(key, out v) && v != null ? v.ToString() : null; }

@@ -51,7 +51,6 @@ namespace GameSparks.Api.Responses
     public class CreateChallengeResponse : GSTypedResponse
     {
         public CreateChallengeResponse(GSData data) : base(data) { }
-        public string ChallengeInstanceId { get { return BaseData.GetString("challengeInstanceId"); } }
     }
 
     public class AuthenticationResponse : GSTypedResponse
@@ -59,7 +58,6 @@ namespace GameSparks.Api.Responses
         public AuthenticationResponse(GSData data) : base(data) { }
         public string UserId { get { return BaseData.GetString("userId"); } }
         public string DisplayName { get { return BaseData.GetString("displayName"); } }
-        public bool? NewPlayer { get { return BaseData.GetBoolean("newPlayer"); } }
     }
 }
 
@@ -68,7 +66,6 @@ namespace GameSparks.Api.Messages
     public class GSMessage : GSTypedResponse
     {
         public GSMessage(GSData data) : base(data) { }
-        public string MessageId { get { return BaseData.GetString("messageId"); } }
         public string ExtCode { get { return BaseData.GetString("extCode"); } }
         public GSData Data { get { return BaseData.GetGSData("data"); } }
         protected Challenge GetChallenge() { JObject c = BaseData.Obj["challenge"] as JObject; return c == null ? null : new Challenge(c); }

@@ -64,12 +64,11 @@ public class Material : Object
     public Color color { get; set; } = Color.white;
 }
 
-public class Renderer : Component
+public class MeshRenderer : Component
 {
     public bool enabled { get; set; } = true;
     public Material sharedMaterial { get; set; }
 }
-public class MeshRenderer : Renderer { }
 
 public sealed class Animator : Behaviour
 {

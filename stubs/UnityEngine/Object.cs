@@ -142,7 +142,6 @@ public class Behaviour : Component
         get { return m_Enabled; }
         set { if (m_Enabled == value) return; m_Enabled = value; if (m_GO is not null) Life.Sync(m_GO, false); }
     }
-    public bool isActiveAndEnabled => m_On;
 }
 
 public class MonoBehaviour : Behaviour
@@ -227,7 +226,6 @@ public sealed class RectTransform : Transform
     public Vector2 anchorMax { get; set; } = new Vector2(0.5f, 0.5f);
     public Vector2 pivot { get; set; } = new Vector2(0.5f, 0.5f);
     public Vector2 sizeDelta { get; set; } = new Vector2(100f, 100f);
-    public Vector2 anchoredPosition { get { return localPosition; } set { localPosition = value; } }
     // Size from the anchors and the parent's size; a root fills the screen.
     public Rect rect { get { var s = Size(); return new Rect(-pivot.x * s.x, -pivot.y * s.y, s.x, s.y); } }
     Vector2 Size()
