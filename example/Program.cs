@@ -2,12 +2,15 @@
 // `Menu.Handler [arg]` (calls that public handler on the open menu, as its button would; a
 // static one such as Show also on a menu not open),
 // `Menu.m_Field [child]` (clicks that Toggle or Button, or the Button of its child so named),
-// `key Escape` or `wait <seconds>`, and prints the open menus with the texts they show after each.
+// `key Escape`, `wait <seconds>` or `server off|on` (removes or sets the backend handler), and prints
+// the open menus with the texts they show after each. `-- online` sets the plain server with its
+// opponent before the splash, `-- online fake` one with no opponent; with no argument the game is offline.
 using System;
 using System.Linq;
 using System.Reflection;
 using System.Text;
 using Battleship.UI.MenuSystem;
+using GameSparks.Core;
 using UnityEngine;
 using TMPro;
 
@@ -15,8 +18,12 @@ public static class Program
 {
     const BindingFlags Any = BindingFlags.Instance | BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.FlattenHierarchy;
 
-    public static void Main()
+    static GSServer s_Server;
+
+    public static void Main(string[] args)
     {
+        if (args.Length > 0 && args[0] == "online")
+            GSHost.SetHandler((s_Server = new GSServer(args.Length < 2 || args[1] != "fake")).Handle);
         Scenes.Start();
         string shown = null;
         for (int i = 0; i < 3000 && (MenuManager.Instance == null || Animating()); i++)
@@ -54,6 +61,7 @@ public static class Program
     {
         var parts = line.Split(' ', 2);
         if (parts[0] == "wait") { EngineHost.Run(float.Parse(parts[1])); return; }
+        if (parts[0] == "server") { GSHost.SetHandler(parts[1] == "on" ? (s_Server ??= new GSServer(true)).Handle : null); EngineHost.Step(1f / 30f); return; }
         if (parts[0] == "key") { EngineHost.PressKey(Enum.Parse<KeyCode>(parts[1])); EngineHost.Step(1f / 30f); return; }
         var name = parts[0].Split('.');
         var menu = MenuManager.Instance.GetComponentsInChildren<Menu>().LastOrDefault(m => m.GetType().Name == name[0]);

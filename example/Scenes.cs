@@ -113,6 +113,8 @@ public static class Scenes
             New("Price", c.transform).AddComponent<TMPro.TextMeshProUGUI>();
         else if (c is Button && field.EndsWith("LockButton"))
             c.transform.SetParent(New("LockPanel", c.transform.parent).transform);
+        else if (field.EndsWith("ReadyTransform") || field.EndsWith("ReadyMark"))
+            c.gameObject.AddComponent<Image>().sprite = Sprite.Create(new Texture2D(1, 1) { name = "Ready" }, new Rect(0, 0, 1, 1), Vector2.zero);
         else if (s_Views.TryGetValue(field, out var view))
         {
             if (view == typeof(UIGridView)) New("Placeholder", c.transform);
@@ -175,7 +177,7 @@ public static class Scenes
     static object Child(string name, Type type, Transform under, int depth)
     {
         var go = New(name, under);
-        if (type == typeof(GameObject)) return go;
+        if (type == typeof(GameObject)) { Furnish(go.transform, name); return go; }
         var c = go.GetComponent(type) ?? go.AddComponent(type);
         Furnish(c, name);
         Wire(c, null, depth + 1);

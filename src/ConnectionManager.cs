@@ -1,3 +1,4 @@
+using Battleship.Data;
 using Battleship.UI.MenuSystem;
 using GameSparks.Core;
 using MGS;
@@ -20,6 +21,22 @@ namespace Battleship
             {
                 connected = GS.Available;
                 M.Log(TAG, "connected: " + connected);
+                _UpdateMatchPopup();
+            }
+        }
+
+        // An online match waits on the disconnect popup while the connection is lost.
+        void _UpdateMatchPopup()
+        {
+            var game = GameController.Instance.GetGame();
+            if(MenuManager.Instance == null || MenuManager.Instance.GetMenu<GameplayMenu>() == null || game == null || game.GameModifiers.Variation != EVariation.Matchmaking)
+                return;
+            if(!connected)
+                GameplayMenu.ShowDCPopup();
+            else
+            {
+                GameplayMenu.HideDCPopup();
+                Popup<DisconnectPopup>.Hide(MenuAnimator.EAnimation.NoOverride);
             }
         }
 

@@ -253,6 +253,19 @@ public class OnlineTests : GameTest
     }
 
     [Fact]
+    public void LostConnectionInOnlineMatchShowsDisconnectPopupUntilBack()
+    {
+        DeployReady(1);
+        Deliver(Started);
+        GSHost.SetHandler(null);
+        Do("wait 2");
+        Assert.IsType<DisconnectPopup>(Top);
+        GSHost.SetHandler(Server);
+        Do("wait 0.1");
+        Assert.IsType<GameplayMenu>(Top);
+    }
+
+    [Fact]
     public void ServerMessagesInMatchResetTimerEndLocalTurnAndAcceptChallenge()
     {
         DeployReady(1);
