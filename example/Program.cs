@@ -2,13 +2,17 @@
 // `Menu.Handler [arg]` (calls that public handler on the open menu, as its button would; a
 // static one such as Show also on a menu not open),
 // `Menu.m_Field [child]` (clicks that Toggle or Button, or the Button of its child so named),
-// `key Escape`, `wait <seconds>` or `server off|on` (removes or sets the backend handler), and prints
-// the open menus with the texts they show after each. `-- online` sets the plain server with its
-// opponent before the splash, `-- online fake` one with no opponent; with no argument the game is offline.
+// `key Escape`, `wait <seconds>`, `server off|on` (removes or sets the backend handler) or
+// `facebook <Call>` (calls that public method of the game's Facebook client, which no menu calls),
+// and prints the open menus with the texts they show after each. `-- online` sets the plain server
+// with its opponent and the sign-in service before the splash, `-- online fake` a server with no
+// opponent; with no argument the game is offline.
 using System;
 using System.Linq;
 using System.Reflection;
 using System.Text;
+using Battleship;
+using Battleship.Facebook;
 using Battleship.UI.MenuSystem;
 using GameSparks.Core;
 using UnityEngine;
@@ -23,7 +27,10 @@ public static class Program
     public static void Main(string[] args)
     {
         if (args.Length > 0 && args[0] == "online")
+        {
             GSHost.SetHandler((s_Server = new GSServer(args.Length < 2 || args[1] != "fake")).Handle);
+            new Facebook.Unity.FBService().Use();
+        }
         Scenes.Start();
         string shown = null;
         for (int i = 0; i < 3000 && (MenuManager.Instance == null || Animating()); i++)
@@ -62,6 +69,7 @@ public static class Program
         var parts = line.Split(' ', 2);
         if (parts[0] == "wait") { EngineHost.Run(float.Parse(parts[1])); return; }
         if (parts[0] == "server") { GSHost.SetHandler(parts[1] == "on" ? (s_Server ??= new GSServer(true)).Handle : null); EngineHost.Step(1f / 30f); return; }
+        if (parts[0] == "facebook") { typeof(BattleshipFacebook).GetMethod(parts[1]).Invoke(AppController.Instance.FacebookClient, null); return; }
         if (parts[0] == "key") { EngineHost.PressKey(Enum.Parse<KeyCode>(parts[1])); EngineHost.Step(1f / 30f); return; }
         var name = parts[0].Split('.');
         var menu = MenuManager.Instance.GetComponentsInChildren<Menu>().LastOrDefault(m => m.GetType().Name == name[0]);
@@ -97,7 +105,7 @@ public static class Program
         for (int i = 0; i < 900 && MenuManager.Instance != null && Animating(); i++) EngineHost.Step(1f / 30f);
     }
 
-    /// The open menus, bottom to top, and what each shows: texts, pictures, toggles.
+    /// The open menus, bottom to top, and what each shows: texts, pictures, toggles; then the Facebook picture, once loaded.
     public static string Describe()
     {
         var sb = new StringBuilder();
@@ -116,6 +124,8 @@ public static class Program
                 if (shown != null) sb.AppendLine("  " + c.name + ": " + shown);
             }
         }
+        var picture = UnityEngine.Object.FindObjectOfType<DebugImageFB>()?.GetComponent<UnityEngine.UI.Image>().sprite;
+        if (picture != null) sb.AppendLine("== DebugImageFB: " + picture.texture.width + "x" + picture.texture.height + " picture");
         return sb.ToString().TrimEnd();
     }
 }
