@@ -58,7 +58,7 @@ public static class Scenes
         var audio = New("AudioSystem").AddComponent<AudioSystem>();
         Wire(audio, null, 0);
         Set(audio, "m_AudioFiles", Enum.GetValues(typeof(EAudioFile)).Cast<EAudioFile>()
-            .Select(id => new SAudioFile { id = id, Clip = AudioClip.Create(id.ToString(), 44100, 1, 44100, false) }).ToList());
+            .Select(id => new SAudioFile { id = id, Clip = AudioClip.Create(id.ToString(), 4410, 1, 44100, false) }).ToList());
         RegisterPrefabs();
 
         var manager = New("MenuManager").AddComponent<MenuManager>();
@@ -66,6 +66,9 @@ public static class Scenes
         Set(manager, "m_TranslationEasing", new AnimationCurve(new Keyframe(0, 0), new Keyframe(1, 1)));
         foreach (var field in typeof(MenuManager).GetFields(Fields).Where(f => f.IsPublic && typeof(Component).IsAssignableFrom(f.FieldType)))
             field.SetValue(manager, Prefab(field.FieldType));
+        // The results screen's clip plays when it opens: its events show who won and fade the labels in.
+        manager.ResultsPrefab.gameObject.AddComponent<Animator>().Play("Results");
+        EngineHost.SetClipEvents("Results", (0.1f, "PlaySoundEffect", null), (0.2f, "CheckWinner", null), (0.3f, "FadeLabels", null));
     }
 
     /// Prefabs the game loads by path from Resources.
@@ -77,6 +80,10 @@ public static class Scenes
         badge.AddComponent<Animator>();
         badge.AddComponent<PlayerBadgeAnimated>();
         Wire(badge.AddComponent<PlayerBadge>(), null, 0);
+        // The badge clip, 1196 frames: each stretch that RewardsMenu plays switches the badge, the label, then adds a star.
+        EngineHost.SetClipLength("BadgeAnimation", 5f);
+        EngineHost.SetClipEvents("BadgeAnimation", new[] { 0, 240, 480, 720, 950 }.SelectMany(f => new[] { "badge", "label", "star" }
+            .Select((e, i) => (5f * (f + 60 * (i + 1)) / 1196, "AnimationEvent", e))).ToArray());
         EngineHost.RegisterPrefab("Animation/PlayerBadgeRankAnimation", badgeAnimation);
     }
 
@@ -118,7 +125,11 @@ public static class Scenes
             if (view == typeof(UIGridView)) New("Placeholder", c.transform);
             int count = view == typeof(Battleship.UI.Toggle) ? 3 : 1;
             for (int i = 0; i < count; i++)
-                Wire(count == 1 ? c.gameObject.AddComponent(view) : New("Difficulty" + i, c.transform).AddComponent(view), null, 1);
+            {
+                var v = count == 1 ? c.gameObject.AddComponent(view) : New("Difficulty" + i, c.transform).AddComponent(view);
+                Wire(v, null, 1);
+                if (v is Battleship.UI.Toggle toggle) toggle.IsOn = i == 0;
+            }
         }
     }
 

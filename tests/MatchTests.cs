@@ -30,6 +30,7 @@ public class MatchTests : GameTest
     static string Texts(Transform t) => string.Join(",", t.GetComponentsInChildren<TextMeshProUGUI>().Select(l => l.text));
     static bool Shown(object o, string name) => F<Component>(o, name).gameObject.activeInHierarchy;
     static Game Game => GameController.Instance.GetGame();
+    static string Flags() => string.Join(",", new[] { "m_PlayerResults", "m_OpponentResults" }.Select(f => Text(F<PlayerResults>(Top, f), "m_ResultLabel")));
     static void Click(Component list, string item) => list.GetComponentsInChildren<Transform>().First(t => t.name == item).GetComponentInChildren<Button>().onClick.Invoke();
     static IEnumerable<Image> Compartments(Component m, string grid, bool all = true) =>
         F<Component>(m, grid).GetComponentsInChildren<Image>(all).Where(i => i.name == "Compartment");
@@ -52,7 +53,7 @@ public class MatchTests : GameTest
     {
         Do("ResultsMenu.OnContinueClicked");
         var rewards = (RewardsMenu)Top;
-        for (int i = 0; i < 9000 && !Shown(rewards, "m_MainMenuButton"); i++, during?.Invoke()) EngineHost.Step(1f / 30f);
+        for (int i = 0; i < 900 && !Shown(rewards, "m_MainMenuButton"); i++, during?.Invoke()) EngineHost.Step(1f / 30f);
         Assert.True(Shown(rewards, "m_MainMenuButton"));
         return rewards;
     }
@@ -77,7 +78,9 @@ public class MatchTests : GameTest
             Do("HeadToHeadMenu.OnLockCommanderClicked");
         }
         Assert.Equal(("United States", "England"), (Name(lobby, "m_PlayerCommanderDetails"), Name(lobby, "m_OpponentCommanderDetails")));
-        F<Transform>(lobby, "m_DifficultyController").GetComponentsInChildren<Battleship.UI.Toggle>()[0].IsOn = false;
+        var toggles = F<Transform>(lobby, "m_DifficultyController").GetComponentsInChildren<Battleship.UI.Toggle>();
+        Assert.Equal(new[] { true, false, false }, toggles.Select(t => t.IsOn));
+        (toggles[0].IsOn, toggles[1].IsOn) = (false, true);
         Do("HeadToHeadMenu.OnReadyClicked");
         Assert.Same(lobby, Top);
 
@@ -199,10 +202,9 @@ public class MatchTests : GameTest
         Assert.Equal("Shots Fired,Hits,Misses,Accuracy,Ships Sunk,,Score", Texts(F<Transform>(results, "m_ResultsLabelContainer")));
         Assert.Equal("2,1,1,50%,0,,100", Column("m_PlayerResults"));
         Assert.Equal("0,0,0,0%,0,,0", Column("m_OpponentResults"));
-        var labels = F<List<TextMeshProUGUI>>(results, "m_AllLabels");
-        Assert.All(labels, l => Assert.Equal(0f, l.color.a));
-        Run("ResultsMenu.FadeLabels", "wait 1");
-        Assert.All(labels, l => Assert.Equal(1f, l.color.a));
+        Assert.Equal("Defeat,Victory", Flags());
+        Do("wait 1");
+        Assert.All(F<List<TextMeshProUGUI>>(results, "m_AllLabels"), l => Assert.Equal(1f, l.color.a));
 
         Do("ResultsMenu.OnContinueClicked");
         Assert.IsType<RewardsMenu>(Top);
@@ -215,11 +217,11 @@ public class MatchTests : GameTest
     {
         EngineHost.SetPlayerPrefsFile(Path.GetTempFileName());
         Play();
-        Run("GameplayMenu.OnSkipToResults " + win, "ResultsMenu.CheckWinner");
-        Assert.Equal(flags, string.Join(",", new[] { "m_PlayerResults", "m_OpponentResults" }.Select(f => Text(F<PlayerResults>(Top, f), "m_ResultLabel"))));
+        Do("GameplayMenu.OnSkipToResults " + win);
+        Assert.Equal(flags, Flags());
         var overlay = MenuManager.Instance.AnimationsOverlay.transform;
         bool badge = false;
-        var rewards = RunRewards(() => badge |= overlay.GetComponentsInChildren<PlayerBadgeAnimated>().Length > 0);
+        var rewards = RunRewards(() => badge |= overlay.GetComponentsInChildren<PlayerBadge>().Any(b => b.RankLabel.text == (stars / 2 + 1).ToString()));
 
         Assert.True(badge);
         Assert.Equal(0, overlay.childCount);

@@ -73,6 +73,7 @@ public class MeshRenderer : Component
 public sealed class Animator : Behaviour
 {
     internal static readonly Dictionary<string, float> s_Lengths = new Dictionary<string, float>();
+    internal static readonly Dictionary<string, (float time, string method, string arg)[]> s_Events = new Dictionary<string, (float, string, string)[]>();
     string m_State = "";
     float m_Time;
     public float speed { get; set; } = 1f;
@@ -86,7 +87,18 @@ public sealed class Animator : Behaviour
     public AnimatorStateInfo GetCurrentAnimatorStateInfo(int layerIndex) => new AnimatorStateInfo(m_State, m_Time, Length(m_State), speed);
     // Clip length per state name, set by EngineHost.SetClipLength; 1 s by default.
     static float Length(string state) => s_Lengths.TryGetValue(state, out var l) && l > 0 ? l : 1f;
-    internal void Tick(float dt) => m_Time += dt * speed / Length(m_State);
+    // A state plays from 0 when the animator becomes enabled (as a controller starts its state).
+    void OnEnable() => m_Time = 0f;
+    // Events (EngineHost.SetClipEvents) that the time passes are sent to the scripts on this object.
+    internal void Tick(float dt)
+    {
+        float length = Length(m_State), from = m_Time * length;
+        m_Time += dt * speed / length;
+        if (!s_Events.TryGetValue(m_State, out var events)) return;
+        foreach (var e in events)
+            if (e.time >= from && e.time < m_Time * length)
+                foreach (var c in m_GO.m_Comps.ToArray()) if (c is MonoBehaviour b && !b.m_Destroyed) Life.Call(b, e.method, e.arg);
+    }
 }
 
 public struct AnimatorStateInfo

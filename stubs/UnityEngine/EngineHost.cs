@@ -53,6 +53,8 @@ public static class EngineHost
     public static void RegisterPrefab(string path, GameObject prefab) => Resources.s_Prefabs[path] = MakePrefab(prefab);
     public static void SetResourcesFolder(string folder) { Resources.s_Root = folder; Resources.s_Cache.Clear(); }
     public static void SetClipLength(string stateName, float seconds) => Animator.s_Lengths[stateName] = seconds;
+    // A state's animation events: at `time` seconds into its clip, `method` (with `arg` unless null) on the animator's object's scripts.
+    public static void SetClipEvents(string stateName, params (float time, string method, string arg)[] events) => Animator.s_Events[stateName] = events;
     // null keeps PlayerPrefs in memory only; default "playerprefs.json" in the working folder.
     public static void SetPlayerPrefsFile(string path) { PlayerPrefs.s_File = path; PlayerPrefs.s_Data = null; }
 
@@ -69,7 +71,7 @@ public static class EngineHost
         SceneManagement.SceneManager.s_Ops.Clear();
         s_Scenes.Clear();
         Resources.s_Prefabs.Clear(); Resources.s_Cache.Clear(); Resources.s_Root = null;
-        Animator.s_Lengths.Clear();
+        Animator.s_Lengths.Clear(); Animator.s_Events.Clear();
         Input.s_Next.Clear(); Input.s_Now.Clear();
         Exceptions.Clear();
         LastOpenedUrl = null;

@@ -18,21 +18,22 @@ internal static class Life
     internal static int Loading;
     internal static bool InFrame;
     const BindingFlags All = BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly;
-    static readonly Dictionary<(Type, string), MethodInfo> s_Methods = new Dictionary<(Type, string), MethodInfo>();
+    static readonly Dictionary<(Type, string, bool), MethodInfo> s_Methods = new Dictionary<(Type, string, bool), MethodInfo>();
 
-    // The most derived parameterless instance method of that name, private ones included.
-    static MethodInfo Find(Type t, string name)
+    // The most derived instance method of that name, private ones included: parameterless, or taking one string.
+    static MethodInfo Find(Type t, string name, bool text)
     {
-        if (s_Methods.TryGetValue((t, name), out var m)) return m;
-        for (var x = t; x != null && m == null; x = x.BaseType) m = x.GetMethod(name, All, null, Type.EmptyTypes, null);
-        return s_Methods[(t, name)] = m;
+        if (s_Methods.TryGetValue((t, name, text), out var m)) return m;
+        var args = text ? new[] { typeof(string) } : Type.EmptyTypes;
+        for (var x = t; x != null && m == null; x = x.BaseType) m = x.GetMethod(name, All, null, args, null);
+        return s_Methods[(t, name, text)] = m;
     }
 
-    internal static void Call(Behaviour b, string name)
+    internal static void Call(Behaviour b, string name, string arg = null)
     {
-        var m = Find(b.GetType(), name);
+        var m = Find(b.GetType(), name, arg != null);
         if (m == null) return;
-        try { m.Invoke(b, null); }
+        try { m.Invoke(b, arg == null ? null : new object[] { arg }); }
         catch (TargetInvocationException e) { Report(e.InnerException ?? e); }
     }
 
