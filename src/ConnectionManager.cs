@@ -28,8 +28,7 @@ namespace Battleship
         // An online match waits on the disconnect popup while the connection is lost.
         void _UpdateMatchPopup()
         {
-            var game = GameController.Instance.GetGame();
-            if(MenuManager.Instance == null || MenuManager.Instance.GetMenu<GameplayMenu>() == null || game == null || game.GameModifiers.Variation != EVariation.Matchmaking)
+            if(MenuManager.Instance.GetMenu<GameplayMenu>() == null || GameController.Instance.GetGame().GameModifiers.Variation != EVariation.Matchmaking)
                 return;
             if(!connected)
                 GameplayMenu.ShowDCPopup();
