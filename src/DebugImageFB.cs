@@ -10,6 +10,11 @@ public class DebugImageFB : MonoBehaviour
         EventManager.Instance.RegisterListener("OnGetFBUserPicture", _SetFBSprite);
     }
 
+    void OnDestroy()
+    {
+        EventManager.Instance.UnregisterListener("OnGetFBUserPicture", _SetFBSprite);
+    }
+
     void _SetFBSprite(object o)
     {
         Sprite sprite = o as Sprite;

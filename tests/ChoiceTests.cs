@@ -73,8 +73,13 @@ public class ChoiceTests : GameTest
         Assert.Equal("USA", Equipped);
         Assert.Contains("\"equipedCommanderId\":\"USA\"", PlayerPrefs.GetString("user_save"));
         Assert.Equal("USA_BASE", F<Image>(Top, "m_Commander").sprite.name);
+        MenuManager.Instance.CommanderSelectionPrefab.DestroyWhenClosed = false;
         Do("MainMenu.OnCommanderSelectionClicked");
         Assert.Equal("USA", Current.Item);
+        Do("CommanderSelectionMenu.Hide");
+        Do("MainMenu.OnCommanderSelectionClicked");
+        Do("CommanderSelectionMenu.Hide");
+        Assert.Equal("USA", Equipped);
     }
 
     [Fact]

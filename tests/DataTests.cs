@@ -67,6 +67,11 @@ public class DataTests
         Assert.Equal(5, stats.GetHighest(EUserStat.GamesPlayed));
         Assert.Equal(2, stats.GetLowest(EUserStat.GamesPlayed));
         Assert.Equal(7, stats.GetTotal(EUserStat.GamesPlayed));
+
+        // A zero-filled entry and an unknown commander have no fastest game yet.
+        stats.SetIfLower("ENG", EUserStat.FastestGame, 70);
+        stats.SetIfLower("JPN", EUserStat.FastestGame, 50);
+        Assert.Equal((70, 50), (stats.GetStat("ENG", EUserStat.FastestGame), stats.GetStat("JPN", EUserStat.FastestGame)));
     }
 
     [Fact]
@@ -74,6 +79,7 @@ public class DataTests
     {
         var stats = new UserStats();
         stats.m_Stats["ENG"] = new[] { 4, 2 };
+        Assert.Equal((0, 0, 0), (stats.GetHighest(EUserStat.MissionsCompleted), stats.GetLowest(EUserStat.MissionsCompleted), stats.GetTotal(EUserStat.MissionsCompleted)));
 
         Assert.Equal(0, stats.GetStat("ENG", EUserStat.MissionsCompleted));
         Assert.Equal(4, stats.GetStat("ENG", EUserStat.GamesPlayed));

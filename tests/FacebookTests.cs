@@ -143,6 +143,7 @@ public class FacebookTests : GameTest, IDisposable
     public void ClientCallsReachTheSdk()
     {
         StartGame();
+        Client.InviteFriendsInstall();
         Answer();
 
         Client.Login();

@@ -207,5 +207,7 @@ public class FeedbackTests : GameTest
         Assert.Contains("7", label.text);
         Assert.Contains(colour.ToString(), label.text);
         Assert.Equal(colour, SampleMenu.Instance.GetComponentInChildren<Image>().color);
+        SampleMenu.Show();
+        Assert.Contains("7", label.text);
     }
 }

@@ -263,6 +263,16 @@ public class MatchTests : GameTest
     }
 
     [Fact]
+    public void ReplayRewardsCountNoMissionYetOfferTheButtons()
+    {
+        Play();
+        Game.GameModifiers.IsReplay = true;
+        Forfeit();
+        RunRewards();
+        Assert.Equal(0, AppController.Instance.User.stars);
+    }
+
+    [Fact]
     public void RematchReopensSameLobbyAndItsBackLeavesToMainMenu()
     {
         Play();

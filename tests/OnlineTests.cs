@@ -191,13 +191,15 @@ public class OnlineTests : GameTest
         Assert.Same(args, F<MenuArgs>(Assert.IsType<FleetDeploymentMenu>(Top), "m_MenuArgs"));
     }
 
-    [Fact]
-    public void CancelReadyStopsReadyRetries()
+    [Theory]
+    [InlineData("HeadToHeadMenu.OnCancelReady")]
+    [InlineData("key Escape")]
+    public void CancelReadyStopsReadyRetries(string cancel)
     {
         Lobby();
         Answer("lobby_ready", Result("lobby_ready", 0));
         Do("HeadToHeadMenu.OnReadyClicked");
-        Do("HeadToHeadMenu.OnCancelReady");
+        Do(cancel);
         Do("wait 10");
         Assert.Single(Sent("lobby_cancel_ready"));
         Assert.Single(Sent("lobby_ready"));
@@ -242,6 +244,7 @@ public class OnlineTests : GameTest
         string player = S("deploy_ready", "json", "player1");
         Assert.Equal(JsonUtility.ToJson(CurrentGame.GetLocalPlayer()), player);
         Assert.Contains(Q("'playerId':'p1','playerdisplayName':'Ada'"), player);
+        Assert.Equal(("BeringSea", "ENG"), (S("deploy_ready", "json", "modifiers", "arenaDesc"), S("deploy_ready", "json", "modifiers", "commanderId")));
         Assert.Equal(45f, CurrentGame.matchTimer.maxTime);
         Do("wait 3");
         Assert.Equal(2, Sent("deploy_ready").Length);

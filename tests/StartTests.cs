@@ -4,6 +4,7 @@ using System.IO;
 using System.Linq;
 using System.Reflection;
 using Battleship;
+using Battleship.Blueprints;
 using Battleship.Data;
 using Battleship.FTUE;
 using Battleship.Missions;
@@ -36,6 +37,7 @@ public class StartTests : GameTest
     static MenuArgs Args(Menu menu) => F<MenuArgs>(menu, "m_MenuArgs");
     static void Step() => EngineHost.Step(1f / 30f);
     static void Home() { StartGame(); Do("key Escape"); }
+    static void ToMainMenu() { MenuManager.Instance.ResetToMainMenu(); Program.Settle(); }
     static SplashScreen Splash => UnityEngine.Object.FindObjectOfType<SplashScreen>();
     static bool Shown(Menu m) => m.gameObject.activeSelf;
     static int Order(Component m) => m.GetComponent<Canvas>().sortingOrder;
@@ -97,6 +99,7 @@ public class StartTests : GameTest
         missions[2].progress = 2;
         user.stars = 7;
         user.UpdateMissions(JsonConvert.SerializeObject(missions));
+        user.RewardBlueprintPieces(new List<Blueprint> { new Blueprint { id = "DEST_HULL", points = 5 }, new Blueprint { id = "DEST_HULL", points = 5 } });
         user.SetEquipedCommander("USA");
         Assert.Contains("\"USA\"", PlayerPrefs.GetString("user_save"));
         Assert.Contains(requests, r => r.Contains("SaveData") && r.Contains("USA"));
@@ -105,6 +108,7 @@ public class StartTests : GameTest
         StartGame();
         user = AppController.Instance.User;
         Assert.Equal(("USA", 7, 4, 2), (user.equipedCommanderId, user.stars, user.rank, MissionSystem.Instance.GetMissions()[2].progress));
+        Assert.Equal(("DEST_HULL", 5), (user.blueprints.Single().id, user.blueprintPoints));
         Assert.Equal("USA_BASE", Pic(MainMenu.Instance, "m_Commander"));
     }
 
@@ -153,7 +157,7 @@ public class StartTests : GameTest
         Assert.Equal(EFTUEIds.CommandersMode, FTUEController.Instance.GetCurrentLesson());
         Do("key Escape");
         Assert.True(Top is MainMenu && FTUEController.Instance.GetCurrentLesson() == null);
-        Do("key R");
+        ToMainMenu();
         Assert.IsType<MainMenu>(Top);
     }
 
@@ -165,17 +169,17 @@ public class StartTests : GameTest
         Home();
         var stats = AppController.Instance.User.GetStats(EGameMode.Classic);
         stats.SetStat("ENG", EUserStat.GamesPlayed, 2);
-        Do("key R");
+        ToMainMenu();
         Assert.IsType<MainMenu>(Top);
         stats.SetStat("ENG", EUserStat.GamesPlayed, 3);
-        Do("key R");
+        ToMainMenu();
         Assert.Equal("Enjoying the game?", Text(Assert.IsType<EnjoyingAppPopup>(Top), "m_Header"));
         Do("EnjoyingAppPopup." + answer);
         Assert.IsType(next, Top);
         if (url != null) Scenes.Set(Top, "m_StoreUrl", url);
         Do(next.Name + "." + close);
         Assert.Equal(url, EngineHost.LastOpenedUrl);
-        Do("key R");
+        ToMainMenu();
         Assert.IsType<MainMenu>(Top);
     }
 
@@ -187,7 +191,7 @@ public class StartTests : GameTest
         {
             Do("MainMenu.On" + name + "Clicked");
             Assert.Equal(name + "Menu", Top.GetType().Name);
-            Do("key R");
+            ToMainMenu();
         }
         Do("MainMenu.OnSoloPlayClicked");
         Assert.Equal(EVariation.SinglePlayer, Args(Assert.IsType<GameModesMenu>(Top)).SelectedVariation);
@@ -233,7 +237,7 @@ public class StartTests : GameTest
     }
 
     [Fact]
-    public void NoneSwitchesAtOnceAndRResetsToMainMenu()
+    public void NoneSwitchesAtOnceAndResetToMainMenuIsNoKeyOnADevice()
     {
         Home();
         MenuManager.Instance.ShopPrefab.showAnimation = MenuAnimator.EAnimation.None;
@@ -242,6 +246,8 @@ public class StartTests : GameTest
         MissionsMenu.Show();
         Program.Settle();
         Do("key R");
+        Assert.IsType<MissionsMenu>(Top);
+        ToMainMenu();
         Assert.True(Top is MainMenu && ShopMenu.Instance == null && MissionsMenu.Instance == null && Shown(MainMenu.Instance));
         Do("key Escape");
         Assert.IsType<MainMenu>(Top);

@@ -60,9 +60,11 @@ namespace Battleship.Data
         {
             get { return RankSystem.GetRankFromStars(m_Stars); }
         }
+        [JsonProperty]
         public int blueprintPoints
         {
             get { return m_BlueprintPoints; }
+            private set { m_BlueprintPoints = value; }
         }
 
         public Stats stats
@@ -77,9 +79,11 @@ namespace Battleship.Data
             set { m_Missions = value; }
         }
 
+        [JsonProperty]
         public List<Blueprint> blueprints
         {
             get { return m_Blueprints; }
+            private set { m_Blueprints = value; }
         }
 
         public string equipedCommanderId
@@ -218,11 +222,11 @@ namespace Battleship.Data
         {
             M.LogF("User", "UpdateUser {0}", save != null);
 
-            // Blueprints and blueprint points are not copied from the save, so they stay at
-            // whatever this instance already holds.
             if(save != null)
             {
                 m_Stars = save.stars;
+                m_BlueprintPoints = save.blueprintPoints;
+                m_Blueprints = save.blueprints;
                 m_Stats = save.stats;
                 m_EquipedCommanderId = save.equipedCommanderId;
                 m_EquipedArenaId = save.equipedArenaId;

@@ -109,10 +109,12 @@ namespace Battleship.Data
 
             foreach(var intValue in m_Stats.Values)
             {
-                // Indexes without resizing, so a short old array throws here, unlike in GetStat.
-                if(intValue[s] > highest)
+                // A short old array has no entry for a newer stat: it counts as 0, as GetStat's
+                // resize would make it.
+                int v = s < intValue.Length ? intValue[s] : 0;
+                if(v > highest)
                 {
-                    highest = intValue[s];
+                    highest = v;
                 }
             }
 
@@ -123,8 +125,9 @@ namespace Battleship.Data
         {
             int intStat = GetStat(commanderId, stat);
 
-            // For an unknown commander nothing is stored unless the value is below -1.
-            if(value < intStat)
+            // -1 (unknown commander) and 0 (a zero-filled array) mean no value yet, so any value
+            // is stored then.
+            if(value < intStat || intStat <= 0)
             {
                 SetStat(commanderId, stat, value);
             }
@@ -137,9 +140,10 @@ namespace Battleship.Data
 
             foreach(var intValue in m_Stats.Values)
             {
-                if(intValue[index] < lowest || lowest == -1)
+                int v = index < intValue.Length ? intValue[index] : 0;
+                if(v < lowest || lowest == -1)
                 {
-                    lowest = intValue[index];
+                    lowest = v;
                 }
             }
 
@@ -153,7 +157,7 @@ namespace Battleship.Data
 
             foreach(var intValue in m_Stats.Values)
             {
-                var v = intValue[s];
+                var v = s < intValue.Length ? intValue[s] : 0;
 
                 if(v != -1)
                 {

@@ -151,6 +151,12 @@ namespace Battleship.Facebook
         private void _OnFetchDeepLink(IAppLinkResult result)
         {
             M.Log("Facebook", "app link: " + result.TargetUrl);
+            // An install not made through a link has none, and an invite needs one.
+            if(string.IsNullOrEmpty(result.TargetUrl))
+            {
+                M.LogError("Facebook", "no app link to invite with");
+                return;
+            }
             FB.Mobile.AppInvite(new Uri(result.TargetUrl), null, _OnInviteFriendsInstall);
         }
 

@@ -144,7 +144,7 @@ namespace Battleship.GameSparks
             player.playerId = MGS.Singleton<GameSparksService>.Instance.playerId; 
             player.playerdisplayName = MGS.Singleton<GameSparksService>.Instance.playerDisplayName;
             json.Add("player1", JsonUtility.ToJson(player) );
-            json.Add("modifiers", JsonUtility.ToJson(config.modifiers) );
+            json.Add("modifiers", JsonUtility.ToJson(p) );
 
             _SendMatchMakingRequest( "deploy_ready", json );
         }
@@ -234,9 +234,12 @@ namespace Battleship.GameSparks
             req.SetEventAttribute("json", json);
             req.SetEventAttribute("challengeShortCode", "StandardChallenge");
             req.SetEventAttribute("minPlayers", 2);
+            // A response to a request sent before a later cancel or search is dropped.
+            int sent = m_RequestSent;
             req.Send(response =>
                 {
-                    m_Challenges.RequestResponse( response, _MatchmakingCallback, null);
+                    if ( sent == m_RequestSent )
+                        m_Challenges.RequestResponse( response, _MatchmakingCallback, null);
                 });     
         }
 
@@ -306,10 +309,9 @@ namespace Battleship.GameSparks
             string commanderId = data.GetString("commander");
             string playerId = data.GetString("playerId");
 
-            oppCommander = commanderId;
-
             if (playerId != MGS.Singleton<GameSparksService>.Instance.playerId)
             {
+                oppCommander = commanderId;
                 var menu = Battleship.UI.MenuSystem.MenuManager.Instance.GetMenu<HeadToHeadMenu>();
                 menu.ChangeOppCommander( commanderId );
             }

@@ -56,7 +56,7 @@ namespace Battleship.GameSparks
 
                             user = JsonConvert.DeserializeObject<User>(json, new JsonSerializerSettings
                                     {
-                                        TypeNameHandling = TypeNameHandling.Auto
+                                        TypeNameHandling = TypeNameHandling.None
                                     });
 
                             MGS.Debugging.M.Log("GS.Misc", "loading save: " + user.Print() );

@@ -48,9 +48,8 @@ namespace Battleship.UI
 
 		public virtual void ScrollToItemIndex(int index)
 		{
-			// Example: index 2 of 5 items gives 0.4; the last item never reaches 1 and the spacers
-			// are not counted.
-			horizontalNormalizedPosition = (float)index / m_ScrollItems.Length;
+			// Example: index 2 of 5 items gives 0.5, the last item 1; the spacers are not counted.
+			horizontalNormalizedPosition = (float)index / Mathf.Max(1, m_ScrollItems.Length - 1);
 		}
 
 		public abstract void Sort();

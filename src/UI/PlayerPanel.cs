@@ -62,8 +62,10 @@ namespace Battleship.UI
 			m_CPUIcon.gameObject.SetActive(false);
 			m_PlayerBadge.gameObject.SetActive(false);
 			m_PlayerNameLabel.text = string.Empty;
-			// A second call before the first result replaces the reference, so only the newest
-			// icon is destroyed.
+			// A second call before the first result replaces the icon of the first.
+			if (m_LoadingIcon != null) {
+				Destroy(m_LoadingIcon.gameObject);
+			}
 			m_LoadingIcon = Instantiate(m_LoadingIconPrefab, transform);
 			m_LoadingIcon.transform.localPosition = m_PlayerBadge.transform.localPosition;
 			return SetPlayerInfo;

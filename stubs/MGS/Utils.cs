@@ -37,6 +37,12 @@ namespace MGS
             list.Add(listener);
         }
 
+        public void UnregisterListener(string eventName, Action<object> listener)
+        {
+            List<Action<object>> list;
+            if(m_Listeners.TryGetValue(eventName, out list)) list.Remove(listener);
+        }
+
         public void SendEvent(string eventName, object data)
         {
             List<Action<object>> list;

@@ -56,8 +56,7 @@ namespace Battleship.UI.MenuSystem
 			m_DefaultIndex = 0;
 			string equippedCommander = Singleton<AppController>.Instance.User.equipedCommanderId;
 			// m_Commanders doubles as the first-time flag, so the handler is subscribed once. The
-			// default index is found only here, so later opens reuse it rather than rereading the
-			// profile.
+			// default index is found again from the profile on every open.
 			if ( m_Commanders == null ) {
 
 				m_Commanders = DataStore.ListPossibleCommanders();
@@ -73,6 +72,11 @@ namespace Battleship.UI.MenuSystem
 				m_CurrentSelectedCommander = m_Commanders [ m_DefaultIndex ];
 
 			} else {
+				for ( int i = 0 ; i < m_Commanders.Length ; i++ ) {
+					if ( equippedCommander == m_Commanders [ i ] ) {
+						m_DefaultIndex = i;
+					}
+				}
 				// _SaveInfo nulls this field after saving, so it is restored here on every reopen.
 				m_CurrentSelectedCommander = m_Commanders [ m_DefaultIndex ];
 			}

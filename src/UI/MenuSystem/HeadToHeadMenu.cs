@@ -242,9 +242,9 @@ namespace Battleship.UI.MenuSystem
 			m_CurrentOpponentCommanderId = commanders [idx];
 
 			// t counts picks left; the opponent turns ready on the last pick, e.g. t=1 becomes 0
-			// and ready is shown one second later.
+			// and ready is shown one second later. A count of 0 still makes this one pick.
 			t--;
-			m_OpponentReady = t == 0;
+			m_OpponentReady = t <= 0;
 
 			if( m_OpponentReady )
 			{
@@ -672,7 +672,8 @@ namespace Battleship.UI.MenuSystem
             }
             else if (m_State == State.Ready)
             {
-                _ChangeState(State.Standby);
+                // Cancelled as the cancel button does, so the server hears of it too.
+                OnCancelReady();
             }
         }
 

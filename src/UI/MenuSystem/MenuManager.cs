@@ -450,7 +450,8 @@ namespace Battleship.UI.MenuSystem
                 }
             }
 
-            if (Input.GetKeyDown(KeyCode.R))
+            // The reset shortcut is the editor's only; on a device R is an ordinary key.
+            if (Application.isEditor && Input.GetKeyDown(KeyCode.R))
             {
                 ResetToMainMenu();
             }

@@ -111,8 +111,7 @@ namespace Battleship.UI.MenuSystem
                 m_MissionProgressList.Add(missionProgress);
             }
 
-            // Replays queue nothing and leave m_AnimationsInitialized false. Update then never
-            // runs, so the main menu and rematch buttons stay hidden.
+            // Replays queue nothing, so Update goes straight to the main menu and rematch buttons.
             if(!m_Game.GameModifiers.IsReplay)
             {
                 MissionSystem.Instance.FinishedGame(m_Game, m_Player);
@@ -145,10 +144,9 @@ namespace Battleship.UI.MenuSystem
                             int newRank = -1;
                             if(RankSystem.IsRankUp(oldStarScore, newStarScore, out newRank)) 
                             {
-                                // Value and MaxValue are read now, while the queue is being built,
-                                // not when it plays back. This only matches playback if the bar
-                                // has had no earlier fill queued in this pass.
-                                float rankBarRemainingStars = m_PlayerRankProgress.MaxValue - m_PlayerRankProgress.Value;
+                                // Counted from the stars, not the bar, as fills queued earlier in
+                                // this pass have not played yet.
+                                float rankBarRemainingStars = RankSystem.GetStarsForRank(newRank) - oldStarScore;
                                 // Worked example: with 8 of 10 filled and a reward of 5, the bar
                                 // fills 2 to the top and 3 carry into the next rank.
                                 float rankUpExtraStars = missionReward - rankBarRemainingStars;
@@ -173,8 +171,8 @@ namespace Battleship.UI.MenuSystem
                         }
                     }
                 }
-                m_AnimationsInitialized = true;
             }
+            m_AnimationsInitialized = true;
         }
 
         /// <summary>

@@ -24,9 +24,9 @@ namespace Battleship.UI.MenuSystem
         public static void Show(SampleArgs args = null)
         {
             // Args are set and Setup is called again after Open, so the label reflects the new
-            // args. A null args makes Setup throw.
+            // args. With none the previous args are kept.
             Open();
-            Instance.m_MenuArgs = args;
+            Instance.m_MenuArgs = args ?? Instance.m_MenuArgs;
             Instance.Setup();
             Instance.isReadyToShow = true;
         }

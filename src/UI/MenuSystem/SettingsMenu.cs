@@ -44,8 +44,8 @@ namespace Battleship.UI.MenuSystem
 
             m_MusicToggle.IsOn = AppController.Instance.User.gameSettings.music;
             m_SfxToggle.IsOn = AppController.Instance.User.gameSettings.sfx;
-            // The first values are kept so that disabling music or sound during this session can
-            // be reported to analytics.
+            // The values are kept so that disabling music or sound while the menu is open can be
+            // reported to analytics.
             m_MusicOriginal = m_MusicToggle.IsOn;
             m_SfxOriginal = m_SfxToggle.IsOn;
 
@@ -81,6 +81,9 @@ namespace Battleship.UI.MenuSystem
             {
                 AnalyticsSystem.Instance.LogEvent(new AnalyticsEvent("SoundEffectsDisabled"));
             }
+            // What is logged now is not logged again on the next close.
+            m_MusicOriginal = m_MusicToggle.IsOn;
+            m_SfxOriginal = m_SfxToggle.IsOn;
 
             _SaveInfo();
         }
