@@ -166,10 +166,10 @@ namespace Battleship
 			float difference = float.PositiveInfinity;
 			for (int i = 0; i < s_AvailableSplashes.Length; i++)
 			{
-				float equals = Mathf.Abs( ratio - s_AvailableSplashes[i].ratio );
-				if( equals < difference )
+				float distance = Mathf.Abs( ratio - s_AvailableSplashes[i].ratio );
+				if( distance < difference )
 				{
-					difference = equals;
+					difference = distance;
 					closest = i;
 				}
 			}
@@ -270,9 +270,9 @@ namespace Battleship
 				.setOnComplete(() => { m_SplashCanvasGroup.alpha = to; callback?.Invoke(); });
 		}
 
-		private void _SplashTransitionUpdate( float dt )
+		private void _SplashTransitionUpdate( float alpha )
 		{
-			m_SplashCanvasGroup.alpha = dt;
+			m_SplashCanvasGroup.alpha = alpha;
 		}
 
 		private IEnumerator _WaitRoutine( float time, Action callback )

@@ -19,15 +19,15 @@ namespace Battleship.Data
 
         }
 
-        public UserStats this[int a]
+        public UserStats this[int gameMode]
         {
             get
             {
-                return UserStats[a];
+                return UserStats[gameMode];
             }
             set
             {
-                UserStats[a] = value;
+                UserStats[gameMode] = value;
             }
         }
 

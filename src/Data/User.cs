@@ -45,9 +45,9 @@ namespace Battleship.Data
         [SerializeField]
         private Settings m_GameSettings;
 
-        internal void SetPicture(Sprite m_FBUserSprite)
+        internal void SetPicture(Sprite sprite)
         {
-            picture = m_FBUserSprite;
+            picture = sprite;
         }
 
         public int stars

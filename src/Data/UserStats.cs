@@ -107,11 +107,11 @@ namespace Battleship.Data
             int highest = -1;
             int s = stat.ToInt();
 
-            foreach(var intValue in m_Stats.Values)
+            foreach(var commanderStats in m_Stats.Values)
             {
                 // A short old array has no entry for a newer stat: it counts as 0, as GetStat's
                 // resize would make it.
-                int v = s < intValue.Length ? intValue[s] : 0;
+                int v = s < commanderStats.Length ? commanderStats[s] : 0;
                 if(v > highest)
                 {
                     highest = v;
@@ -138,9 +138,9 @@ namespace Battleship.Data
             int index = stat.ToInt();
             int lowest = -1;
 
-            foreach(var intValue in m_Stats.Values)
+            foreach(var commanderStats in m_Stats.Values)
             {
-                int v = index < intValue.Length ? intValue[index] : 0;
+                int v = index < commanderStats.Length ? commanderStats[index] : 0;
                 if(v < lowest || lowest == -1)
                 {
                     lowest = v;
@@ -155,9 +155,9 @@ namespace Battleship.Data
             int total = -1;
             int s = stat.ToInt();
 
-            foreach(var intValue in m_Stats.Values)
+            foreach(var commanderStats in m_Stats.Values)
             {
-                var v = s < intValue.Length ? intValue[s] : 0;
+                var v = s < commanderStats.Length ? commanderStats[s] : 0;
 
                 if(v != -1)
                 {

@@ -90,9 +90,9 @@ namespace Battleship.Facebook
         }
 
 
-        private void _OnFBLogin(int arg1, object[] arg2)
+        private void _OnFBLogin(int retCode, object[] r)
         {
-            var response = arg2[0] as AuthenticationResponse;
+            var response = r[0] as AuthenticationResponse;
             M.Log("Facebook", "_OnFBLogin " + response.JSONString);
 
             // The flag is 0 before the first successful backend sign-in; only then is the profile

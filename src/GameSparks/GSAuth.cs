@@ -34,7 +34,7 @@ namespace Battleship.GameSparks
             M.Log(TAG, "AuthenticateDevice " + deviceId);
             DeviceAuthenticationRequest request = new DeviceAuthenticationRequest();
             request.SetDeviceId(deviceId);
-            request.SetMaxResponseTimeInMillis(m_Service.gsChallengesHandler.requestTimout);
+            request.SetMaxResponseTimeInMillis(m_Service.gsChallengesHandler.requestTimeout);
             request.Send((response) =>
                 {
                     m_Service.gsChallengesHandler.RequestResponse(response, callback, _AuthResponse);
@@ -46,7 +46,7 @@ namespace Battleship.GameSparks
             M.Log(TAG, "AuthenticateFacebook");
             FacebookConnectRequest request = new FacebookConnectRequest();
             request.SetAccessToken(token);
-            request.SetMaxResponseTimeInMillis(m_Service.gsChallengesHandler.requestTimout);
+            request.SetMaxResponseTimeInMillis(m_Service.gsChallengesHandler.requestTimeout);
             request.Send((response) =>
                 {
                     m_Service.gsChallengesHandler.RequestResponse(response, callback, _AuthResponse);

@@ -32,7 +32,7 @@ namespace Battleship.GameSparks
             LogEventRequest req = new LogEventRequest();
             req.SetEventKey("ActionRequest");
             req.SetDurable(true);
-            req.SetMaxResponseTimeInMillis(m_Challenges.requestTimout);
+            req.SetMaxResponseTimeInMillis(m_Challenges.requestTimeout);
             req.SetEventAttribute("cid", cid);
             req.SetEventAttribute("actionId", actionId);
             req.SetEventAttribute("json", json);

@@ -24,7 +24,7 @@ namespace Battleship.GameSparks
 
         //=======================================================
 
-        public int requestTimout { get; private set; }
+        public int requestTimeout { get; private set; }
         public string currentChallengeId { get; private set; }
         public string oppCommander{ get { return m_Matchmaking.oppCommander; } }
 
@@ -32,7 +32,7 @@ namespace Battleship.GameSparks
 
         public GSChallenges(int timeout)
         {
-            requestTimout = timeout;
+            requestTimeout = timeout;
             currentChallengeId = null;
 
             m_ChallengeMessages = new GSChallengeMessages();
@@ -177,7 +177,7 @@ namespace Battleship.GameSparks
 
                 request.SetChallengeInstanceId(challengeId);
                 request.SetScriptData(scriptData);
-                request.SetMaxResponseTimeInMillis(requestTimout);
+                request.SetMaxResponseTimeInMillis(requestTimeout);
                 request.SetDurable(true);
 
                 request.Send((response) =>
@@ -192,7 +192,7 @@ namespace Battleship.GameSparks
             m_Player = p;
         }
 
-        void _AcceptChallengeCallback(int retCode, System.Object[] arg2)
+        void _AcceptChallengeCallback(int retCode, object[] r)
         {
             M.Log(TAG, "_AcceptChallengeCallback");
 
@@ -268,7 +268,7 @@ namespace Battleship.GameSparks
             request.SetExpiryTime(config.expiryTime);
             request.SetUsersToChallenge(config.opponentIds);
             request.SetScriptData(scriptData);
-            request.SetMaxResponseTimeInMillis(requestTimout);
+            request.SetMaxResponseTimeInMillis(requestTimeout);
             request.Send((response) =>
                 {
                     RequestResponse( response, _CreateChallengeCallback, null );

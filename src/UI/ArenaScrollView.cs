@@ -44,14 +44,14 @@ namespace Battleship.UI
 				newItem.name = m_Arenas[i];
 				m_ScrollItems[i] = newItem;
 
-				bool isListed = false;
+				bool isLocked = false;
 				// Product ids are "arena_" plus the lower-cased arena name; an arena with no
 				// product is never locked.
 				ProductMetadata purchaseTarget = IAPController.Instance.GetProductMetadata("arena_" + m_Arenas[i].ToLower());
 				if (purchaseTarget != null && !IAPController.Instance.IsOwned(purchaseTarget)) {
-					isListed = true;
+					isLocked = true;
 				}
-				newItem.SetLocked(isListed);
+				newItem.SetLocked(isLocked);
 			}
 			CreateSpacer(m_ChildSize, content);
 

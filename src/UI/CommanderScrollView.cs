@@ -44,14 +44,14 @@ namespace Battleship.UI
 				newItem.name = item;
 				m_ScrollItems[i] = newItem;
 
-				bool isListed = false;
+				bool isLocked = false;
 				// A commander with no store product is left unlocked here, overriding any lock
 				// from a missing thumbnail.
 				ProductMetadata purchaseTarget = IAPController.Instance.GetProductMetadata("commander_" + item.ToLower());
 				if (purchaseTarget != null && !IAPController.Instance.IsOwned(purchaseTarget)) {
-					isListed = true;
+					isLocked = true;
 				}
-				newItem.SetLocked(isListed);
+				newItem.SetLocked(isLocked);
 			}
 			CreateSpacer(m_ChildSize, content);
 

@@ -15,8 +15,8 @@ namespace Battleship.View
         public UIGridView OffenseGridView { get; set; }
         public UIGridView DefenseGridView { get; set; }
         public UITurnView TurnView { get; set; }
-        public Transform offenseGridTranform;
-        public Transform defenseGridTranform;
+        public Transform offenseGridTransform;
+        public Transform defenseGridTransform;
 
         public UIGameView(Game game)
         {

@@ -142,21 +142,21 @@ namespace Battleship.UI.MenuSystem
 		{
 			// Returns a cached sprite when present, otherwise loads it. Loaded sprites are not
 			// added to the cache here, and the cache is cleared on disable.
-			Sprite sprt = null;
+			Sprite sprite = null;
 			if ( m_CachedArenas.ContainsKey ( name ) ) {
 				try {
-				m_CachedArenas.TryGetValue ( name, out sprt );
+				m_CachedArenas.TryGetValue ( name, out sprite );
 
 				} catch ( Exception ) {
 					M.LogErrorF ( "UI.UIPlayerFeedback", "Error fetching cached element {0}. Reloading from resources.", name );
 				}
 
 			} else {
-				sprt = ResourceManager.LoadArenaTexture ( name );
+				sprite = ResourceManager.LoadArenaTexture ( name );
 
 			}
 
-			return sprt;
+			return sprite;
 		}
 
 		//==========================================================================

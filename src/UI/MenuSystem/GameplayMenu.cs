@@ -177,8 +177,8 @@ namespace Battleship.UI.MenuSystem
                 m_Game.UIGameView.OpponentView = oppView;
                 m_Game.UIGameView.OffenseGridView = offenseGridView;
                 m_Game.UIGameView.DefenseGridView = defenseGridView;
-                m_Game.UIGameView.offenseGridTranform = m_OffenseGridTransform;
-                m_Game.UIGameView.defenseGridTranform = m_DefenseGridTransform;
+                m_Game.UIGameView.offenseGridTransform = m_OffenseGridTransform;
+                m_Game.UIGameView.defenseGridTransform = m_DefenseGridTransform;
                 m_Game.UIGameView.TurnView = turnView;
 
                 m_Game.GetLocalPlayer().Logic.SetUIPlayerInterface(m_InterfaceTransform.GetComponent<UIPlayerInterface>());

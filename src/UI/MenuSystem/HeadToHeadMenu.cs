@@ -225,7 +225,7 @@ namespace Battleship.UI.MenuSystem
         }
 
 
-		void _FakeOppCommanderChoice(int t)
+		void _FakeOppCommanderChoice(int picksLeft)
 		{
 			// The calls are delayed, so a pick may arrive after this menu has been left; it is
 			// dropped then.
@@ -241,10 +241,10 @@ namespace Battleship.UI.MenuSystem
 			int idx = UnityEngine.Random.Range (0, max);
 			m_CurrentOpponentCommanderId = commanders [idx];
 
-			// t counts picks left; the opponent turns ready on the last pick, e.g. t=1 becomes 0
-			// and ready is shown one second later. A count of 0 still makes this one pick.
-			t--;
-			m_OpponentReady = t <= 0;
+			// The opponent turns ready on the last pick, e.g. 1 pick left becomes 0 and ready is
+			// shown one second later. A count of 0 still makes this one pick.
+			picksLeft--;
+			m_OpponentReady = picksLeft <= 0;
 
 			if( m_OpponentReady )
 			{
@@ -259,13 +259,13 @@ namespace Battleship.UI.MenuSystem
 
 			m_OpponentCommanderDetails.ShowDetails(m_CurrentOpponentCommanderId, m_MenuArgs.SelectedGameMode);
 			_UpdateState();
-			if( t > 0 )
+			if( picksLeft > 0 )
 			{
 				// Next simulated pick after a random 1 to 4 seconds.
 				CoroutineExecutor.Instance.DelayedExecute(
 					() => {
 						// show next choice
-						_FakeOppCommanderChoice(t);
+						_FakeOppCommanderChoice(picksLeft);
 					}, UnityEngine.Random.Range(1f, 4f)
 				);
 			}
@@ -285,16 +285,16 @@ namespace Battleship.UI.MenuSystem
 
         void _ResetElements()
         {
-            foreach (var button in m_NavigationContainers)
+            foreach (var container in m_NavigationContainers)
+            {
+                if (container != null)
+                    container.gameObject.SetActive(false);
+            }
+
+            foreach (var button in m_EditCommanderButtons)
             {
                 if (button != null)
                     button.gameObject.SetActive(false);
-            }
-
-            foreach (var go in m_EditCommanderButtons)
-            {
-                if (go != null)
-                    go.gameObject.SetActive(false);
             }
 
             m_CancelReadyButton.gameObject.SetActive(false);
@@ -320,8 +320,8 @@ namespace Battleship.UI.MenuSystem
                     {
                         // True when there is no opponent info or the match is not simulated, i.e.
                         // a plain AI match.
-                        var hasOpponent = m_MenuArgs.OpponentInfo == null || !m_MenuArgs.OpponentInfo.IsFakeMPMatch;
-                        if (m_MenuArgs.SelectedVariation == EVariation.SinglePlayer && hasOpponent)
+                        var isAIMatch = m_MenuArgs.OpponentInfo == null || !m_MenuArgs.OpponentInfo.IsFakeMPMatch;
+                        if (m_MenuArgs.SelectedVariation == EVariation.SinglePlayer && isAIMatch)
                         {
                             m_DifficultyController.gameObject.SetActive(true);
                         }
@@ -332,10 +332,10 @@ namespace Battleship.UI.MenuSystem
                         m_ReadyButton.gameObject.SetActive(true);
                         m_BackButton.gameObject.SetActive(true);
 
-                        foreach (var button in m_NavigationContainers)
+                        foreach (var container in m_NavigationContainers)
                         {
-                            if (button != null)
-                                button.gameObject.SetActive(true);
+                            if (container != null)
+                                container.gameObject.SetActive(true);
                         }
                     }
                     break;
@@ -343,10 +343,10 @@ namespace Battleship.UI.MenuSystem
                 case State.SelectingCommander:
                     m_CommanderScrollView.gameObject.SetActive(true);
                     m_ReadyButton.gameObject.SetActive(true);
-                    foreach (var button in m_NavigationContainers)
+                    foreach (var container in m_NavigationContainers)
                     {
-                        if (button != null)
-                            button.gameObject.SetActive(true);
+                        if (container != null)
+                            container.gameObject.SetActive(true);
                     }
                     break;
 

@@ -34,12 +34,12 @@ namespace Battleship.UI.MenuSystem
                 // Setup the Canvas Scaler to match the current device aspect ratio
                 var canvasScaler = Instance.GetComponent<CanvasScaler>();
 
-                float defaultAspect = (float)Screen.width / Screen.height;
+                float screenAspect = (float)Screen.width / Screen.height;
                 float targetAspect = canvasScaler.referenceResolution.x / canvasScaler.referenceResolution.y;
 
                 // Screens wider than the reference match on height, narrower ones on width, so the
                 // reference layout always fits inside the screen.
-                if (defaultAspect > targetAspect)
+                if (screenAspect > targetAspect)
                     canvasScaler.matchWidthOrHeight = 1;
                 else
                     canvasScaler.matchWidthOrHeight = 0;

@@ -412,7 +412,7 @@ namespace Battleship.UI.MenuSystem
 
         #endregion
 
-        #region Get Get Methods
+        #region Get Methods
         public T GetMenu<T>() where T : Menu<T>
         {
             foreach (var menu in menuStack)

@@ -186,11 +186,11 @@ namespace Battleship.UI.MenuSystem
             m_MainMenuButton.transform.localScale = initialScale * Vector3.one;
             rematchRectTransform.localScale = initialScale * Vector3.one;
 
-            // Rematch is offered only in the Classic variation, and never when OpponentInfo
+            // Rematch is offered only in the SinglePlayer variation, and never when OpponentInfo
             // reports a fake multiplayer match.
-            bool isFriendMatch = m_Game.OpponentInfo != null && m_Game.OpponentInfo.IsFakeMPMatch;
-            bool isClassicVariation = m_Game.GameModifiers.Variation == EVariation.SinglePlayer;
-            bool canHaveRematch = isClassicVariation && !isFriendMatch;
+            bool isFakeMatch = m_Game.OpponentInfo != null && m_Game.OpponentInfo.IsFakeMPMatch;
+            bool isSinglePlayer = m_Game.GameModifiers.Variation == EVariation.SinglePlayer;
+            bool canHaveRematch = isSinglePlayer && !isFakeMatch;
             m_RematchButton.gameObject.SetActive(canHaveRematch);
 
             m_MainMenuButton.gameObject.SetActive(true);
@@ -199,12 +199,12 @@ namespace Battleship.UI.MenuSystem
             if(animate) 
             {
                 LeanTween.value(m_RematchButton.gameObject, 0f, 1f, 0.25f)
-                .setOnUpdate((float dt) => {
-                    m_RematchButton.transform.localScale = Vector3.one * bounceCurve.Evaluate(dt);
+                .setOnUpdate((float val) => {
+                    m_RematchButton.transform.localScale = Vector3.one * bounceCurve.Evaluate(val);
                 });
                 LeanTween.value(m_MainMenuButton.gameObject, 0f, 1f, 0.25f)
-                    .setOnUpdate((float dt) => {
-                    m_MainMenuButton.transform.localScale = Vector3.one * bounceCurve.Evaluate(dt);
+                    .setOnUpdate((float val) => {
+                    m_MainMenuButton.transform.localScale = Vector3.one * bounceCurve.Evaluate(val);
                     })
                 .setDelay(0.05f);
             }
@@ -439,8 +439,8 @@ namespace Battleship.UI.MenuSystem
                 float offset = 0.05f;
                 SAudioFile aFile = AudioSystem.Instance.GetAudioFile(EAudioFile.SoundMissionBarIncreasing, false);
                 float stepLength = aFile.Clip.length + offset;
-                float timePerTick =  m_Ticks * stepLength;
-                LeanTween.value(m_ProgressBar.gameObject, 0f, 1, timePerTick)
+                float fillTime =  m_Ticks * stepLength;
+                LeanTween.value(m_ProgressBar.gameObject, 0f, 1, fillTime)
                 .setOnUpdate((float val) => {
                     m_ProgressBar.Value = currentProgress + (val * m_Delta);
 
