@@ -17,8 +17,7 @@ namespace Battleship
             if(localP == actionP)
             {
                 UIPlayerInterface pi = localP.Logic.GetUIPlayerInterface();
-                var i = pi.stateIcon;
-                Add(new FeedbackPulseImage(i, 0.35f, 1.5f));
+                Add(new FeedbackPulseImage(pi.stateIcon, 0.35f, 1.5f));
             }
         }
 	}

@@ -32,9 +32,7 @@ namespace Battleship
 
         private void _ScaleUpComplete()
         {
-            // The tween is swapped before the next one starts so OnEnd cancels whichever half is
-            // running.
-            m_Tween = null;
+            // The tween is swapped for the second half, so OnEnd cancels whichever half is running.
             m_Tween = LeanTween.scale(m_Image.rectTransform, Vector2.one, m_Time)
                 .setOnComplete(_ScaleDownComplete);
         }

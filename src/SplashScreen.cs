@@ -161,7 +161,7 @@ namespace Battleship
 		{
 			// Nearest-ratio pick: a 2400x1080 screen gives 2.22, which is 0.06 from 2.16 and so
 			// loads the "2_16" variant.
-			float ratio = (float)Screen.width / (float)Screen.height;
+			float ratio = (float)Screen.width / Screen.height;
 			int closest = -1;
 			float difference = float.PositiveInfinity;
 			for (int i = 0; i < s_AvailableSplashes.Length; i++)
@@ -198,10 +198,10 @@ namespace Battleship
 
 		private string _GetResolution()
 		{
-			float fRatio = (float)Screen.width / (float)Screen.height;
+			float fRatio = (float)Screen.width / Screen.height;
 			int ratio = Screen.width / Screen.height;
-			// Takes two digits after "0." of the fractional part, so 1.777 gives "1_77"; this
-			// method is not called by the code shown.
+			// Takes two digits after "0." of the fractional part, so 1.777 gives "1_77"; nothing
+			// calls this method.
 			string resolutionSuffix = (fRatio - ratio).ToString("N3").Substring( 2, 2 );
 			
 			return ratio + "_" + resolutionSuffix;
@@ -245,7 +245,7 @@ namespace Battleship
 		{
 			m_LoadingScreen.gameObject.SetActive(true);
 			Sprite sprite = _GetSplash(m_LoadingScreenName);
-			m_LoadingScreen.GetComponent<Image>().sprite = sprite;
+			m_LoadingScreen.sprite = sprite;
 			m_SplashesFinished = true;
 		}
 

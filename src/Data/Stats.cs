@@ -62,7 +62,7 @@ namespace Battleship.Data
 
                 if(hs > highest && hs != -1)
                 {
-                    highest = UserStats[i].GetStat(commanderId, stat);
+                    highest = hs;
                 }
             }
 

@@ -204,8 +204,8 @@ namespace Battleship.Data
             {
                 m_Stats = new Stats();
 
-                // Two slots, matching the fixed size of Stats.UserStats.
-                for(int i = 0; i < 2; i++)
+                // One per game mode slot of Stats.UserStats.
+                for(int i = 0; i < m_Stats.Length; i++)
                 {
                     m_Stats[i] = new UserStats();
                 }

@@ -84,7 +84,7 @@ namespace Battleship.GameSparks
                 List<object> p = new List<object>();
                 p.Add(response);
                 p.AddRange(args);
-                callback(ret, p != null ? p.ToArray() : null);
+                callback(ret, p.ToArray());
             }
         }
 
@@ -344,7 +344,7 @@ namespace Battleship.GameSparks
             }
             else
             {
-                M.LogWarning(TAG, "SetLobbyReady invalid state: " + m_Matchmaking.phase );
+                M.LogWarning(TAG, "SetDeployReady invalid state: " + m_Matchmaking.phase );
             }
         }
 
@@ -355,7 +355,7 @@ namespace Battleship.GameSparks
             if ( string.IsNullOrEmpty( currentChallengeId ) )
                 return;
 
-            LogEventRequest req = new global::GameSparks.Api.Requests.LogEventRequest();
+            LogEventRequest req = new LogEventRequest();
             req.SetEventKey("GameUpdate");
             req.SetDurable(true);
             req.SetEventAttribute("cid", currentChallengeId);

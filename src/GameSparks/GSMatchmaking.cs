@@ -44,8 +44,7 @@ namespace Battleship.GameSparks
 
             m_ChallengeId = null;
 
-            GSRequestData request = new GSRequestData(JsonUtility.ToJson(new GamePlayer(
-                                                 ) { playerId = MGS.Singleton<GameSparksService>.Instance.playerId, playerdisplayName = MGS.Singleton<GameSparksService>.Instance.playerDisplayName }));
+            GSRequestData request = new GSRequestData(JsonUtility.ToJson(new GamePlayer() { playerId = MGS.Singleton<GameSparksService>.Instance.playerId, playerdisplayName = MGS.Singleton<GameSparksService>.Instance.playerDisplayName }));
             GSRequestData json = new GSRequestData();
             json.Add("json", request);
             json.Add("reset", true);
@@ -129,15 +128,6 @@ namespace Battleship.GameSparks
 
             m_RequestSent++;
             m_RequestReceived = m_RequestSent;
-            GSChallenges.ChallengeConfig config;
-            config = new GSChallenges.ChallengeConfig();
-            config.shortCode = "StandardChallenge";
-            config.accessType = "PUBLIC";
-            config.gridSize = 10;
-            config.opponentIds = null;
-
-            config.endTime = DateTime.Now + TimeSpan.FromDays(1);
-            config.expiryTime = DateTime.Now + TimeSpan.FromDays(1);
 
             GSRequestData json = new GSRequestData();
 
@@ -172,9 +162,7 @@ namespace Battleship.GameSparks
             m_RequestSent++;
 
             GSRequestData request = new GSRequestData();
-            string player = JsonUtility.ToJson(new GamePlayer(
-
-                                                                        ) { playerId = MGS.Singleton<GameSparksService>.Instance.playerId });
+            string player = JsonUtility.ToJson(new GamePlayer() { playerId = MGS.Singleton<GameSparksService>.Instance.playerId });
             request.Add("player1", player);
 
             CoroutineExecutor.Instance.GlobalStopAllCoroutines();
@@ -296,7 +284,7 @@ namespace Battleship.GameSparks
             else
             {
                 _CancelResponse( new GSData() );
-                M.LogErrorF(TAG, "_CreateChallengeCallback error code: {0}", retCode);
+                M.LogErrorF(TAG, "_MatchmakingCallback error code: {0}", retCode);
             }
         }
 

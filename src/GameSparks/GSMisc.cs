@@ -15,8 +15,6 @@ namespace Battleship.GameSparks
 {
     public static class GSMisc
     {
-        private static Action <LogEventResponse> er;
-
         public static void SaveUserGS(string userJson)
         {
             if (GS.Authenticated)

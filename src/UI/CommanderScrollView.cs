@@ -35,7 +35,7 @@ namespace Battleship.UI
 			for (int i = 0; i < m_Commanders.Length; i++) {
 				string item = m_Commanders[i];
 
-				CommanderScrollItem newItem = UnityEngine.Object.Instantiate<CommanderScrollItem>((CommanderScrollItem)prefab, content);
+				CommanderScrollItem newItem = UnityEngine.Object.Instantiate((CommanderScrollItem)prefab, content);
 				newItem.Init(i, item, viewport);
 
 				// Each listener captures the loop-local newItem, so it selects its own item.

@@ -148,7 +148,7 @@ namespace Battleship.UI.MenuSystem
 				m_CachedArenas.TryGetValue ( name, out sprite );
 
 				} catch ( Exception ) {
-					M.LogErrorF ( "UI.UIPlayerFeedback", "Error fetching cached element {0}. Reloading from resources.", name );
+					M.LogErrorF ( "UI.ArenaSelectionMenu", "Error fetching cached element {0}. Reloading from resources.", name );
 				}
 
 			} else {

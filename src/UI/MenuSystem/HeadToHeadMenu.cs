@@ -303,7 +303,6 @@ namespace Battleship.UI.MenuSystem
             m_ReadyButton.gameObject.SetActive(false);
             m_BackButton.gameObject.SetActive(true);
             m_CommanderScrollView.gameObject.SetActive(false);
-            m_CommanderScrollView.gameObject.SetActive(false);
             m_DifficultyController.gameObject.SetActive(false);
             m_CountdownLabel.gameObject.SetActive(false);
             m_PlayerReadyTransform.gameObject.SetActive(false);

@@ -42,8 +42,6 @@ namespace Battleship.UI.MenuSystem
             m_SfxOriginal = m_SfxToggle.IsOn;
         }
 
-        static Action ff;
-
         void OnDisable()
         {
             // Analytics only logs a change from on to off during this visit, not the reverse.

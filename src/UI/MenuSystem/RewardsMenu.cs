@@ -182,7 +182,7 @@ namespace Battleship.UI.MenuSystem
         private void OnAnimationsCompleted(bool animate = true)
         {
             RectTransform rematchRectTransform = m_RematchButton.transform as RectTransform;
-            float initialScale = animate == true? 0f : 1f;
+            float initialScale = animate ? 0f : 1f;
             m_MainMenuButton.transform.localScale = initialScale * Vector3.one;
             rematchRectTransform.localScale = initialScale * Vector3.one;
 
@@ -265,10 +265,9 @@ namespace Battleship.UI.MenuSystem
         /// </summary>
         private void _Cleanup() 
         {
-            MonoBehaviour audioOwner = AudioSystem.Instance;
             // Ends any music fades still running on the audio system, for example one started by a
             // rank-up, before the volume is set back to 1.
-            audioOwner.StopAllCoroutines();
+            AudioSystem.Instance.StopAllCoroutines();
             AudioSystem.Instance.FadeMusicToValue(1f, 0.5f);
 
             if(m_AnimationQueue != null)
