@@ -36,7 +36,7 @@ public static class Program
         for (int i = 0; i < 3000 && (MenuManager.Instance == null || Animating()); i++)
         {
             EngineHost.Step(1f / 30f);
-            var screen = Screen0();
+            var screen = DescribeSplash();
             if (screen != shown) Console.WriteLine(shown = screen);
         }
         Settle();
@@ -55,7 +55,7 @@ public static class Program
     }
 
     /// What the splash scene shows: the splash picture, or the loading screen's progress.
-    static string Screen0()
+    static string DescribeSplash()
     {
         var splash = UnityEngine.Object.FindObjectOfType<Battleship.SplashScreen>();
         if (splash == null) return null;
@@ -71,21 +71,21 @@ public static class Program
         if (parts[0] == "server") { GSHost.SetHandler(parts[1] == "on" ? (s_Server ??= new GSServer(true)).Handle : null); EngineHost.Step(1f / 30f); return; }
         if (parts[0] == "facebook") { typeof(BattleshipFacebook).GetMethod(parts[1]).Invoke(AppController.Instance.FacebookClient, null); return; }
         if (parts[0] == "key") { EngineHost.PressKey(Enum.Parse<KeyCode>(parts[1])); EngineHost.Step(1f / 30f); return; }
-        var name = parts[0].Split('.');
-        var menu = MenuManager.Instance.GetComponentsInChildren<Menu>().LastOrDefault(m => m.GetType().Name == name[0]);
-        var type = menu?.GetType() ?? typeof(Menu).Assembly.GetTypes().FirstOrDefault(t => t.Name == name[0] && t.IsSubclassOf(typeof(Menu)));
-        if (type == null || menu == null && (name[1].StartsWith("m_") || !type.GetMethods(Any).Any(m => m.Name == name[1] && m.IsStatic)))
-            throw new ArgumentException(name[0] + " is not open");
-        if (name[1].StartsWith("m_"))
+        var names = parts[0].Split('.');
+        var menu = MenuManager.Instance.GetComponentsInChildren<Menu>().LastOrDefault(m => m.GetType().Name == names[0]);
+        var type = menu?.GetType() ?? typeof(Menu).Assembly.GetTypes().FirstOrDefault(t => t.Name == names[0] && t.IsSubclassOf(typeof(Menu)));
+        if (type == null || menu == null && (names[1].StartsWith("m_") || !type.GetMethods(Any).Any(m => m.Name == names[1] && m.IsStatic)))
+            throw new ArgumentException(names[0] + " is not open");
+        if (names[1].StartsWith("m_"))
         {
-            object target = menu.GetType().GetField(name[1], Any)?.GetValue(menu) ?? throw new ArgumentException("no field " + name[1]);
+            object target = menu.GetType().GetField(names[1], Any)?.GetValue(menu) ?? throw new ArgumentException("no field " + names[1]);
             if (parts.Length > 1) target = ((Component)target).GetComponentsInChildren<Transform>().FirstOrDefault(t => t.name == parts[1])?.GetComponentInChildren<UnityEngine.UI.Button>()
                 ?? throw new ArgumentException("no button in " + parts[1]);
             if (target is UnityEngine.UI.Button button) button.onClick.Invoke();
             else if (target is Battleship.UI.Toggle toggle) toggle.IsOn = !toggle.IsOn;
             return;
         }
-        var method = type.GetMethods(Any).First(m => m.Name == name[1] && m.GetParameters().Length >= (parts.Length > 1 ? 1 : 0));
+        var method = type.GetMethods(Any).First(m => m.Name == names[1] && m.GetParameters().Length >= (parts.Length > 1 ? 1 : 0));
         var args = method.GetParameters().Select((p, i) => i == 0 && parts.Length > 1 ? Convert(parts[1], p.ParameterType) : p.DefaultValue).ToArray();
         method.Invoke(method.IsStatic ? null : menu, args);
     }

@@ -25,14 +25,14 @@ public class OnlineTests : GameTest
         string key = Key(o);
         if (m_Answers.TryGetValue(key, out var a)) return a[System.Math.Min(Sent(key).Length, a.Length) - 1];
         if (key == ".DeviceAuthenticationRequest") return Q("{'userId':'p1','displayName':'Ada'}");
-        return o["action"] != null ? Mm("'action':'" + key + "'") : "{}";
+        return o["action"] != null ? MatchmakingAnswer("'action':'" + key + "'") : "{}";
     }
 
     static string Q(string json) => json.Replace('\'', '"');
     static string Key(JObject o) => (string)(o["action"] ?? o["eventKey"] ?? o["@class"]);
-    static string Mm(string json) => Q("{'scriptData':{'json':{" + json + "}}}");
-    static string Find(int result) => Mm("'action':'find_opp','result':" + result + ",'oppId':'p2','oppName':'Bo','oppRank':7,'arena':'BeringSea'");
-    static string Result(string action, int result) => Mm("'action':'" + action + "','result':" + result + ",'timer':45000");
+    static string MatchmakingAnswer(string json) => Q("{'scriptData':{'json':{" + json + "}}}");
+    static string Find(int result) => MatchmakingAnswer("'action':'find_opp','result':" + result + ",'oppId':'p2','oppName':'Bo','oppRank':7,'arena':'BeringSea'");
+    static string Result(string action, int result) => MatchmakingAnswer("'action':'" + action + "','result':" + result + ",'timer':45000");
     void Answer(string key, params string[] answers) => m_Answers[key] = answers;
     JObject[] Sent(string key) => m_Sent.Where(o => Key(o) == key).ToArray();
     string S(string key, params string[] path) => (string)Json(key, path);
@@ -84,7 +84,7 @@ public class OnlineTests : GameTest
         Do("FleetDeploymentMenu.OnReadyClicked");
     }
 
-    const string CC = ".CreateChallengeRequest";
+    const string CreateChallenge = ".CreateChallengeRequest";
     const string Started = "{'@class':'.ChallengeStartedMessage','challenge':{'challengeId':'c1','scriptData':{'game':{}}}}";
 
     [Fact]
@@ -138,7 +138,7 @@ public class OnlineTests : GameTest
     public void FakeOpponentGetsReadyByItselfAndPlaysOnTurnTimeGiven()
     {
         Online();
-        Answer("find_opp", Mm("'action':'find_opp','result':1,'fakeOpp':'Carl','arena':'CoralSea','timer':20000"));
+        Answer("find_opp", MatchmakingAnswer("'action':'find_opp','result':1,'fakeOpp':'Carl','arena':'CoralSea','timer':20000"));
         Random.InitState(1);
         Matchmake();
         Assert.IsType<HeadToHeadMenu>(Top);
@@ -293,11 +293,11 @@ public class OnlineTests : GameTest
         Online();
         Challenges.UpdateChallenge(null);
         Assert.Empty(Sent("GameUpdate"));
-        Answer(CC, Q("{'challengeInstanceId':'c9'}"));
+        Answer(CreateChallenge, Q("{'challengeInstanceId':'c9'}"));
         Challenges.CreateChallenge(new GameModifiers { GridSize = 10 }, new PlayerModifiers { commanderId = "USA" });
-        Assert.Equal(("StandardChallenge", "PUBLIC", 1), (S(CC, "challengeShortCode"), S(CC, "accessType"), Sent(CC).Length));
-        Assert.Equal(10, (int)Json(CC, "scriptData", "modifiers", "GridSize"));
-        Assert.Equal("USA", S(CC, "scriptData", "player1", "commanderId"));
+        Assert.Equal(("StandardChallenge", "PUBLIC", 1), (S(CreateChallenge, "challengeShortCode"), S(CreateChallenge, "accessType"), Sent(CreateChallenge).Length));
+        Assert.Equal(10, (int)Json(CreateChallenge, "scriptData", "modifiers", "GridSize"));
+        Assert.Equal("USA", S(CreateChallenge, "scriptData", "player1", "commanderId"));
         Assert.Equal("c9", Challenges.currentChallengeId);
         Challenges.UpdateChallenge(null);
         Assert.Equal("c9", S("GameUpdate", "cid"));

@@ -27,7 +27,7 @@ public class SettingsTests : GameTest
     static Battleship.UI.Toggle Toggle(string field) =>
         (Battleship.UI.Toggle)typeof(SettingsMenu).GetField(field, System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).GetValue(Top);
 
-    static string Played(Action act)
+    static string ConsoleOutput(Action act)
     {
         var was = Console.Out;
         var log = new StringWriter();
@@ -155,12 +155,12 @@ public class SettingsTests : GameTest
         Assert.True(Music.loop && Music.isPlaying && !Music.mute);
         var beep = AudioSystem.Instance.GetAudioFile(EAudioFile.SoundMissionBarIncreasing, false);
         Assert.Equal("SoundMissionBarIncreasing", beep.Clip.name);
-        Assert.Contains("play SoundMissionBarIncreasing", Played(() => AudioSystem.Instance.PlayAudioFile(beep)));
+        Assert.Contains("play SoundMissionBarIncreasing", ConsoleOutput(() => AudioSystem.Instance.PlayAudioFile(beep)));
 
         OpenSettings();
         Do("SettingsMenu.m_SfxToggle");
 
-        Assert.DoesNotContain("play ", Played(() => AudioSystem.Instance.PlayAudioFile(EAudioFile.SoundButtonGeneralPress, true)));
+        Assert.DoesNotContain("play ", ConsoleOutput(() => AudioSystem.Instance.PlayAudioFile(EAudioFile.SoundButtonGeneralPress, true)));
         Assert.False(Music.mute);
     }
 

@@ -49,13 +49,13 @@ public class StartTests : GameTest
         var splash = Splash;
         var group = F<CanvasGroup>(splash, "m_SplashCanvasGroup");
         var loading = F<Image>(splash, "m_LoadingScreen");
-        var a = new List<float>();
-        do { Step(); a.Add(group.alpha); } while (!loading.gameObject.activeSelf && a.Count < 300);
+        var alphas = new List<float>();
+        do { Step(); alphas.Add(group.alpha); } while (!loading.gameObject.activeSelf && alphas.Count < 300);
 
-        Assert.Contains(a, x => x > 0.2f && x < 0.8f);
-        var steps = a.Zip(a.Skip(1)).ToList();
+        Assert.Contains(alphas, x => x > 0.2f && x < 0.8f);
+        var steps = alphas.Zip(alphas.Skip(1)).ToList();
         Assert.Equal((2, 1), (steps.Count(s => s.First < 1 && s.Second == 1), steps.Count(s => s.First > 0 && s.Second == 0)));
-        Assert.InRange(a.SkipWhile(x => x < 1).TakeWhile(x => x == 1).Count(), 28, 32);
+        Assert.InRange(alphas.SkipWhile(x => x < 1).TakeWhile(x => x == 1).Count(), 28, 32);
         Assert.Equal("Loading1_77", loading.sprite.name);
 
         var shown = new List<(float, string)>();

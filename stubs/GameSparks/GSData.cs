@@ -11,7 +11,7 @@ namespace GameSparks.Core
     {
         internal readonly JObject Obj;
 
-        public GSData() : this((JObject)null) { }
+        public GSData() : this(null) { }
         internal GSData(JObject obj) { Obj = obj ?? new JObject(); }
 
         public string JSON { get { return Obj.ToString(Formatting.None); } }

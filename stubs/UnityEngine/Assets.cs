@@ -199,20 +199,19 @@ public static class Resources
     internal static string s_Root;
     internal static readonly Dictionary<string, GameObject> s_Prefabs = new Dictionary<string, GameObject>();
     internal static readonly Dictionary<string, Object> s_Cache = new Dictionary<string, Object>();
-    static readonly string[] s_Text = { ".txt", ".json", ".csv", ".bytes", ".xml" }, s_Image = { ".png" };
+    static readonly string[] s_TextExtensions = { ".txt", ".json", ".csv", ".bytes", ".xml" }, s_ImageExtensions = { ".png" };
 
     public static T Load<T>(string path) where T : Object => Load(path, typeof(T)) as T;
 
     // Prefabs the host registered, else files under Resources/ (default: next to the binaries); missing gives null.
-    public static Object Load(string path, Type systemTypeInstance)
+    public static Object Load(string path, Type type)
     {
-        var type = systemTypeInstance;
         if (type == typeof(GameObject) || typeof(Component).IsAssignableFrom(type))
             return s_Prefabs.TryGetValue(path, out var g) && g ? (type == typeof(GameObject) ? g : g.GetComponent(type)) : null;
         var key = type.Name + ":" + path;
         if (s_Cache.TryGetValue(key, out var o) && o) return o;
         var root = s_Root ?? Path.Combine(AppContext.BaseDirectory, "Resources");
-        var file = Array.Find(Array.ConvertAll(type == typeof(TextAsset) ? s_Text : s_Image, e => Path.Combine(root, path + e)), File.Exists);
+        var file = Array.Find(Array.ConvertAll(type == typeof(TextAsset) ? s_TextExtensions : s_ImageExtensions, e => Path.Combine(root, path + e)), File.Exists);
         if (file == null) return null;
         if (type == typeof(TextAsset)) o = new TextAsset(File.ReadAllText(file)) { m_Bytes = File.ReadAllBytes(file) };
         else
