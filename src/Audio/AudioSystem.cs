@@ -49,15 +49,15 @@ namespace Battleship.Audio
         /// <summary>
         /// random picks among the id's variants; otherwise the first is used.
         /// </summary>
-        public SAudioFile GetAudioFile(EAudioFile file, bool random)
+        public SAudioFile GetAudioFile(EAudioFile id, bool random)
         {
-            List<SAudioFile> variants = m_AudioFiles.FindAll(f => f.id == file);
+            List<SAudioFile> variants = m_AudioFiles.FindAll(f => f.id == id);
             return variants[random ? Random.Range(0, variants.Count) : 0];
         }
 
-        public void PlayAudioFile(EAudioFile file, bool random = false)
+        public void PlayAudioFile(EAudioFile id, bool random = false)
         {
-            PlayAudioFile(GetAudioFile(file, random));
+            PlayAudioFile(GetAudioFile(id, random));
         }
 
         /// <summary>
@@ -80,9 +80,9 @@ namespace Battleship.Audio
         /// <summary>
         /// Fades the music out, switches to the clip, waits, then fades in to the volume.
         /// </summary>
-        public void FadeToMusicClip(EAudioFile file, float fadeOutTime, float pauseTime, float fadeInTime, float volume)
+        public void FadeToMusicClip(EAudioFile id, float fadeOutTime, float pauseTime, float fadeInTime, float volume)
         {
-            _StartMusicFade(_FadeToClip(GetAudioFile(file, false), fadeOutTime, pauseTime, fadeInTime, volume));
+            _StartMusicFade(_FadeToClip(GetAudioFile(id, false), fadeOutTime, pauseTime, fadeInTime, volume));
         }
 
         /// <summary>

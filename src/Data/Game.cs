@@ -50,7 +50,7 @@ namespace Battleship.Data
 
             GamePlayer opp = _CreatePlayer(opponentInfo != null && opponentInfo.Id != null ? opponentInfo.Id : "CPU", oppCommanderId, arenaId);
             opp.playerdisplayName = opponentInfo != null ? opponentInfo.DisplayName : Utils.GetTranslation("General/Text/CPU");
-            opp.Logic = oppType == EPlayerType.AI ? (PlayerLogic)new AIPlayerLogic(this, opp) : new RemotePlayerLogic(this, opp);
+            opp.Logic = oppType == EPlayerType.AI ? new AIPlayerLogic(this, opp) : new RemotePlayerLogic(this, opp);
 
             players = new List<GamePlayer> { local, opp };
         }
@@ -142,13 +142,12 @@ namespace Battleship.Data
         public void ExecuteAction(GameAction action)
         {
             M.Log(TAG, "ExecuteAction " + action.GetType().Name + " by " + action.playerId);
-            if (action is ActionEndGame)
+            if (action is ActionEndGame endGame)
             {
-                _EndGame((ActionEndGame)action);
+                _EndGame(endGame);
             }
-            else if (action is ActionSingleShot)
+            else if (action is ActionSingleShot shot)
             {
-                var shot = (ActionSingleShot)action;
                 GetPlayerById(shot.playerId).RecordShot(GetOpponentForPlayer(shot.playerId), shot.target);
             }
         }

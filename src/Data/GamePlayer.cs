@@ -77,7 +77,7 @@ namespace Battleship.Data
             m_ShotsFired++;
             foreach (Ship ship in opponent.Fleet)
             {
-                ShipCompartment c = ship.Compartments.Find(x => !x.IsHit() && x.GetGridCoord().Equals(target));
+                ShipCompartment c = ship.Compartments.Find(comp => !comp.IsHit() && comp.GetGridCoord().Equals(target));
                 if (c != null)
                 {
                     c.state = ShipCompartment.State.HIT;

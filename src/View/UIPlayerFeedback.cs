@@ -4,7 +4,7 @@ namespace Battleship.View
 {
     /// <summary>
     /// Marks where the local player's feedback is shown; PlayerLogic keeps it through
-    /// SetUIPlayerFeedback. No first-commit line asks it for more.
+    /// SetUIPlayerFeedback.
     /// </summary>
     public class UIPlayerFeedback : MonoBehaviour
     {

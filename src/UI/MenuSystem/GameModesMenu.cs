@@ -36,13 +36,13 @@ namespace Battleship.UI.MenuSystem
         }
 
         /// A simulated online match: the opponent is played by the computer under the given name.
-        public void EnterFakeMPMatch(string oppName, string arena, float seconds)
+        public void EnterFakeMPMatch(string oppName, string arenaId, float turnTime)
         {
             M.Log(TAG, "EnterFakeMPMatch " + oppName);
             m_MenuArgs.OpponentInfo = new OpponentInfo { Id = oppName, DisplayName = oppName, Rank = AppController.Instance.User.rank, IsFakeMPMatch = true };
             m_MenuArgs.SelectedVariation = EVariation.SinglePlayer;
-            m_MenuArgs.SelectedArenaId = arena;
-            m_MenuArgs.TurnTime = seconds;
+            m_MenuArgs.SelectedArenaId = arenaId;
+            m_MenuArgs.TurnTime = turnTime;
             HeadToHeadMenu.Show(m_MenuArgs);
         }
 

@@ -36,7 +36,7 @@ namespace Battleship.UI.MenuSystem
 
         private class Transition
         {
-            public TransitionParams p;
+            public TransitionParams parameters;
             public Action onStart;
             public Action onComplete;
             public float time;
@@ -54,7 +54,7 @@ namespace Battleship.UI.MenuSystem
             if (p.transition == ETransition.Show && p.animation == EAnimation.Fade)
                 _SetAlpha(p.target, 0f);
 
-            var t = new Transition { p = p, onStart = onStart, onComplete = onComplete };
+            var t = new Transition { parameters = p, onStart = onStart, onComplete = onComplete };
             if (queued)
                 m_Queue.Add(t);
             else
@@ -73,7 +73,7 @@ namespace Battleship.UI.MenuSystem
                     m_Current.onStart?.Invoke();
                 }
 
-                var p = m_Current.p;
+                var p = m_Current.parameters;
                 // Anything but Fade snaps to its end state.
                 float duration = p.animation == EAnimation.Fade ? p.duration : 0f;
                 m_Current.time += dt;
@@ -105,8 +105,8 @@ namespace Battleship.UI.MenuSystem
         /// The shown menu takes no input while it fades in, if it asks for the click shield.
         void _SetInput(bool v)
         {
-            var target = m_Current.p.target;
-            if (m_Current.p.transition == ETransition.Show && target != null && target.clickShieldDuringTransition)
+            var target = m_Current.parameters.target;
+            if (m_Current.parameters.transition == ETransition.Show && target != null && target.clickShieldDuringTransition)
                 target.ToggleInput(v);
         }
 
