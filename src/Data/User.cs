@@ -187,13 +187,11 @@ namespace Battleship.Data
 
         public string GetSave()
         {
-            var s = JsonConvert.SerializeObject(this, Formatting.None,
+            return JsonConvert.SerializeObject(this, Formatting.None,
                 new JsonSerializerSettings
                 {
                     TypeNameHandling = TypeNameHandling.Auto
                 });
-
-            return s;
         }
 
         private void _CreateStats()
@@ -324,8 +322,7 @@ namespace Battleship.Data
 
             for(int i = 0; i < blueprints.Count; i++)
             {
-                var bp = blueprints[i];
-                _RewardBlueprint(bp);
+                _RewardBlueprint(blueprints[i]);
             }
 
             return null;
@@ -402,12 +399,10 @@ namespace Battleship.Data
 
         public string Print()
         {
-            var s = string.Format("stars: {0} stats: {1}",
+            return string.Format("stars: {0} stats: {1}",
                 m_Stars,
                 m_Stats.ToString()
                 );
-
-            return s;
         }
     }
 }

@@ -207,9 +207,8 @@ namespace Battleship.Facebook
             float width = texture.width < kFacebookPictureWidth ? texture.width : kFacebookPictureWidth;
             float height = texture.height < kFacebookPictureHeight ? texture.height : kFacebookPictureHeight;
             Rect rect = new Rect(0, 0, width, height);
-            Sprite sprite = Sprite.Create(tex, rect, Vector2.zero);
 
-            return sprite;
+            return Sprite.Create(tex, rect, Vector2.zero);
         }
     }
 }

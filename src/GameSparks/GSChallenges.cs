@@ -381,7 +381,7 @@ namespace Battleship.GameSparks
 
         public void SendAckRequest(string cid, string mid, int midx)
         {
-            M.Log(TAG, "_SendAckRequest " + cid + " " + mid );
+            M.Log(TAG, "SendAckRequest " + cid + " " + mid );
             m_Actions.SendAckRequest( cid, mid, midx ); 
         }
 

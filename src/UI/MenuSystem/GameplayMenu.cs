@@ -55,7 +55,7 @@ namespace Battleship.UI.MenuSystem
 
         public static void Show(MenuArgs args)
         {
-            MGS.Debugging.M.Log("GameplayMenu", "Show");
+            M.Log("GameplayMenu", "Show");
             GameplayMenu.Open(args);
         }
 

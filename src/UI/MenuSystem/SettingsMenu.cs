@@ -110,7 +110,7 @@ namespace Battleship.UI.MenuSystem
         {
             MGS.Purchasing.IAPController.Instance.RestorePurchases((result) => 
             {
-                InfoPopup infoPopup = InfoPopup.ShowPopup(string.Empty,
+                InfoPopup.ShowPopup(string.Empty,
                     result? Utils.GetTranslation("PopUp/Text/RestorePurchase", false) : Utils.GetTranslation("PopUp/Text/StoreError9", false),
                     () => 
                     {
