@@ -1,5 +1,4 @@
 using System.Collections.Generic;
-using System.IO;
 using Battleship;
 using Battleship.Blueprints;
 using Battleship.Data;
@@ -142,14 +141,6 @@ public class FeedbackTests : GameTest
     static Blueprint Bp(string id) => new Blueprint { id = id, points = 5, cost = 20 };
     static List<Blueprint> Bps(params string[] ids) => new List<Blueprint>(System.Array.ConvertAll(ids, Bp));
 
-    static string Logged(System.Action act)
-    {
-        TextWriter was = System.Console.Out, log = new StringWriter();
-        System.Console.SetOut(log);
-        try { act(); } finally { System.Console.SetOut(was); }
-        return log.ToString();
-    }
-
     [Fact]
     public void RewardAddsNewBlueprintsAndTurnsDuplicatesIntoPoints()
     {
@@ -168,8 +159,8 @@ public class FeedbackTests : GameTest
         StartGame();
         var user = AppController.Instance.User;
 
-        var partial = Logged(() => user.RewardBlueprintPieces(Bps("DEST_HULL", "DEST_GUNS")));
-        var full = Logged(() => user.RewardBlueprintPieces(Bps("DEST_ENGINE")));
+        var partial = ConsoleOutput(() => user.RewardBlueprintPieces(Bps("DEST_HULL", "DEST_GUNS")));
+        var full = ConsoleOutput(() => user.RewardBlueprintPieces(Bps("DEST_ENGINE")));
 
         Assert.Contains("Is ship unlocked: DEST_GUNS False", partial);
         Assert.Contains("Is ship unlocked: DEST_ENGINE True", full);

@@ -37,6 +37,16 @@ public abstract class GameTest : IDisposable
 
     protected static Menu Top => MenuManager.Instance.GetTopMenu();
 
+    /// What the game logged while act ran.
+    protected static string ConsoleOutput(Action act)
+    {
+        var was = Console.Out;
+        var log = new System.IO.StringWriter();
+        Console.SetOut(log);
+        try { act(); } finally { Console.SetOut(was); }
+        return log.ToString();
+    }
+
     public void Dispose()
     {
         Assert.Empty(EngineHost.Exceptions);

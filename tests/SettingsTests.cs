@@ -1,6 +1,4 @@
-using System;
 using System.Collections.Generic;
-using System.IO;
 using System.Linq;
 using Battleship;
 using Battleship.Audio;
@@ -26,15 +24,6 @@ public class SettingsTests : GameTest
 
     static Battleship.UI.Toggle Toggle(string field) =>
         (Battleship.UI.Toggle)typeof(SettingsMenu).GetField(field, System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).GetValue(Top);
-
-    static string ConsoleOutput(Action act)
-    {
-        var was = Console.Out;
-        var log = new StringWriter();
-        Console.SetOut(log);
-        try { act(); } finally { Console.SetOut(was); }
-        return log.ToString();
-    }
 
     [Fact]
     public void MusicOffInSettingsMutesMusicSavesAndLogsOnLeaving()
